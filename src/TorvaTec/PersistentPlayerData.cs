@@ -528,7 +528,7 @@ namespace TorvaTec
 				PointsForPaidMode = _reader.TagExists("PointsForPaidMode") ? ValidateBelowZero(_reader.Read<int>("PointsForPaidMode")) : 0;
 				FinishedPlanets = _reader.TagExists("FinishedPlanets") ? ValidateBelowZero(_reader.Read<int>("FinishedPlanets")) : 0;
 				FinishedPrimePlanets = _reader.TagExists("FinishedPrimePlanets") ? ValidateBelowZero(_reader.Read<int>("FinishedPrimePlanets")) : 0;
-				LastPlayTime = _reader.TagExists("LastPlayTime") ? _reader.Read<float>("LastPlayTime") : 0f;
+				LastPlayTime = _reader.TagExists("PlayTime") ? _reader.Read<float>("PlayTime") : 0f;
 				DeveloperTransmisson = _reader.TagExists("DeveloperTransmission") && _reader.Read<bool>("DeveloperTransmission");
 				PowerSave = _reader.TagExists("PowerSave") && _reader.Read<bool>("PowerSave");
 				LeftHanded = _reader.TagExists("LeftHanded") && _reader.Read<bool>("LeftHanded");

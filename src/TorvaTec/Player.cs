@@ -106,7 +106,7 @@ namespace TorvaTec {
                         }
                         break;
                     case CardData.TargetEnum.NEUTRAL_NODE:
-                        if (node.Owner.IsNeutral()) {
+                        if (!node.Owner.IsNeutral()) {
                             continue;
                         }
                         break;

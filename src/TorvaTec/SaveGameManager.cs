@@ -928,7 +928,10 @@ public class SaveGameManager : MonoBehaviour
 		m_oldfileSettings				= new ES2Settings() { saveLocation = ES2Settings.SaveLocation.File, encrypt = false };
 		m_oldmemSettings				= new ES2Settings() { saveLocation = (ES2Settings.SaveLocation)ES2.Location.Memory, encrypt = false };
 
-		m_savedGameInterface			= gameObject.AddComponent<GooglePlaySavedGame>();
+		if (Application.platform == RuntimePlatform.IPhonePlayer)
+			m_savedGameInterface		= gameObject.AddComponent<GameCenterSavedGame>();
+		else
+			m_savedGameInterface		= gameObject.AddComponent<GooglePlaySavedGame>();
 	}
 
 	#endregion
