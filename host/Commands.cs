@@ -18,8 +18,17 @@ using UnityEngine.UI;
 public class Commands
 {
     public const float FRAME_TIME = 1f / 30f;
+    private const int MAX_LOADING_FRAMES = 300;
 
     private int? m_lastState;
+
+    // The first frames: until the game has loaded, and one more for the first panel's Start.
+    public void Start()
+    {
+        for (int i = 0; i < MAX_LOADING_FRAMES && (TorvaTec.Game.Instance.GameFsm.GetState() == TorvaTec.Game.STATE_LOADING || i == 0); i++)
+            Frame();
+        Frame();
+    }
 
     // Runs one frame and reports a state change.
     public void Frame()

@@ -45,9 +45,7 @@ public static class Program
         {
             SceneBuilder.Build();
             var commands = new Commands();
-            // The first frames start the scene's components and show the first panel.
-            commands.Frame();
-            commands.Frame();
+            commands.Start();
             string line;
             while (!Application.HasQuit && (line = input.ReadLine()) != null)
             {
@@ -69,8 +67,7 @@ public static class Program
         }
         catch (Exception e)
         {
-            Console.Out.Flush();
-            Console.WriteLine("[Exception] " + e);
+            Console.WriteLine("[Exception] " + (e is System.Reflection.TargetInvocationException ? e.InnerException : e));
             return 1;
         }
         return 0;

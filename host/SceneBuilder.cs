@@ -241,6 +241,8 @@ public class SceneBuilder
         editor.ChangeTimeSlider = Child(editor.gameObject, "SliderChangeTime").AddComponent<Slider>();
         editor.StartTimeSlider = Child(editor.gameObject, "SliderStartTime").AddComponent<Slider>();
         editor.ChangeNameButton = Labelled<Button>(editor.gameObject, "ChangeNameButton");
+        // The level name shows on the name button, which the screenshot is named after.
+        editor.LevelNameLabel = editor.ChangeNameButton.GetComponentInChildren<TextMeshProUGUI>(true);
 
         // Win and lose panels: a long tap finds the gear slot by its parent's name.
         var win = Panel<WinPanel>();

@@ -182,7 +182,7 @@ namespace TorvaTec.UI
         public void OnNameChanged()
         {
             Game.Instance.Playfield.LevelName = InputField.text;
-            ChangeNameButton.GetComponentInChildren<TextMeshProUGUI>().text = InputField.text;
+            ChangeNameButton.GetComponentInChildren<TextMeshProUGUI>(true).text = InputField.text;
             InputField.gameObject.SetActive(false);
             ChangeNameButton.gameObject.SetActive(true);
         }
