@@ -33,6 +33,8 @@ public abstract class GameTest : IDisposable
     protected void Start(RuntimePlatform _platform = RuntimePlatform.Android)
     {
         PlayerLoop.Reset();
+        // SaveGameManager keeps the instance it found in a static, which outlives the scene.
+        typeof(TorvaTec.SaveGameManager).GetField("m_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         DOTween.KillAll();
         Advertisement.Ready = false;
         StoreStandIn.Paid = false;

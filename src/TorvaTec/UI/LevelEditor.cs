@@ -302,26 +302,26 @@ namespace TorvaTec.UI
                     // a slider at 0 from dividing by zero. Production and send speed are divided
                     // by it, so slider 8 halves OrigProdSpeed and the label reads "PRD:200%".
                     m_currentNode.Data.OrigProdSpeed = standard.ProdSpeed / Mathf.Max(BaseValueSliders[0].value / 4, 0.1f);
-                    BaseValueSliders[0].GetComponentInChildren<TextMeshProUGUI>().text = "PRD:" + (int)System.Math.Round(standard.ProdSpeed / m_currentNode.Data.OrigProdSpeed * 100) + "%";
+                    BaseValueSliders[0].GetComponentInChildren<TextMeshProUGUI>(true).text = "PRD:" + (int)System.Math.Round(standard.ProdSpeed / m_currentNode.Data.OrigProdSpeed * 100) + "%";
                     break;
                 case "SliderAttack":
                     m_currentNode.Data.OrigAttack = Mathf.Max(BaseValueSliders[1].value / 4, 0.1f) * standard.Attack;
-                    BaseValueSliders[1].GetComponentInChildren<TextMeshProUGUI>().text = "ATK:" + (int)System.Math.Round(m_currentNode.Data.OrigAttack / standard.Attack * 100) + "%";
+                    BaseValueSliders[1].GetComponentInChildren<TextMeshProUGUI>(true).text = "ATK:" + (int)System.Math.Round(m_currentNode.Data.OrigAttack / standard.Attack * 100) + "%";
                     break;
                 case "SliderSpeed":
                     m_currentNode.Data.OrigLineSpeed = standard.LineSpeed * Mathf.Max(BaseValueSliders[2].value / 4, 0.1f);
                     m_currentNode.Data.OrigSendSpeed = standard.SendSpeed / Mathf.Max(BaseValueSliders[2].value / 4, 0.1f);
-                    BaseValueSliders[2].GetComponentInChildren<TextMeshProUGUI>().text = "SPD:" + (int)System.Math.Round(m_currentNode.Data.OrigLineSpeed / standard.LineSpeed * 100) + "%";
+                    BaseValueSliders[2].GetComponentInChildren<TextMeshProUGUI>(true).text = "SPD:" + (int)System.Math.Round(m_currentNode.Data.OrigLineSpeed / standard.LineSpeed * 100) + "%";
                     break;
                 case "SliderStorage":
                     // Truncated to int, e.g. Space 50 at slider 1 gives 50 * 0.25 = 12.5, stored
                     // as 12 (label "STG:24%").
                     m_currentNode.Data.OrigSpace = (int)(standard.Space * Mathf.Max(BaseValueSliders[3].value / 4, 0.1f));
-                    BaseValueSliders[3].GetComponentInChildren<TextMeshProUGUI>().text = "STG:" + (int)System.Math.Round((float)m_currentNode.Data.OrigSpace / (float)standard.Space * 100) + "%";
+                    BaseValueSliders[3].GetComponentInChildren<TextMeshProUGUI>(true).text = "STG:" + (int)System.Math.Round((float)m_currentNode.Data.OrigSpace / (float)standard.Space * 100) + "%";
                     break;
                 case "SliderDefense":
                     m_currentNode.Data.OrigDefense = standard.Defense * Mathf.Max(BaseValueSliders[4].value / 4, 0.1f);
-                    BaseValueSliders[4].GetComponentInChildren<TextMeshProUGUI>().text = "DEF:" + (int)System.Math.Round(m_currentNode.Data.OrigDefense / standard.Defense * 100) + "%";
+                    BaseValueSliders[4].GetComponentInChildren<TextMeshProUGUI>(true).text = "DEF:" + (int)System.Math.Round(m_currentNode.Data.OrigDefense / standard.Defense * 100) + "%";
                     break;
             }
             m_currentNode.Data.RecalulateValues();
@@ -627,6 +627,10 @@ namespace TorvaTec.UI
             {
 
                 DynamicBarrierButton.gameObject.SetActive(true);
+                // Read before the toggle is set: its change event writes the sliders' old times
+                // to the barrier.
+                float changeTime = _node.Data.ChangeTime;
+                float startTime = _node.Data.StartTime;
                 DynamicBarrierButton.isOn = ((Barrier)_node).Data.DynamicBarrier;
                 StartTimeSlider.gameObject.SetActive(DynamicBarrierButton.isOn);
                 ChangeTimeSlider.gameObject.SetActive(DynamicBarrierButton.isOn);
@@ -635,8 +639,6 @@ namespace TorvaTec.UI
                 StartTimeSlider.maxValue = ChangeTimeSlider.maxValue = MaxBarrierTime;
                 ChangeTimeSlider.minValue = MinBarrierTime;
                 StartTimeSlider.minValue = 0;
-                float changeTime = _node.Data.ChangeTime;
-                float startTime = _node.Data.StartTime;
                 ChangeTimeSlider.value = changeTime;
                 StartTimeSlider.value = startTime;
                 // Writes the slider values back to the barrier, after any range clamping, and
