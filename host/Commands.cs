@@ -78,6 +78,14 @@ public class Commands
                 EasyTouch.Pinch(Number(w, 1));
                 Frame();
                 break;
+            case "longtap2":
+                EasyTouch.LongTap2Fingers();
+                Frame();
+                break;
+            case "doubletap2":
+                EasyTouch.DoubleTap2Fingers();
+                Frame();
+                break;
             case "key":
                 Input.PressKey((KeyCode) SceneBuilder.Convert(Word(w, 1), typeof(KeyCode)));
                 Frame();
@@ -149,7 +157,7 @@ public class Commands
     private static void ShowControls(Transform _transform, string _path)
     {
         foreach (TMP_Text text in _transform.GetComponents<TMP_Text>())
-            Console.WriteLine("  text " + _path + ": " + text.text);
+            Console.WriteLine("  text " + _path + ": " + text.text.Substring(0, Math.Min(text.text.Length, Math.Max(0, text.maxVisibleCharacters))));
         foreach (Toggle toggle in _transform.GetComponents<Toggle>())
             Console.WriteLine("  toggle " + _path + ": " + toggle.isOn);
         foreach (Slider slider in _transform.GetComponents<Slider>())

@@ -61,29 +61,36 @@ namespace TorvaTec.Story
 		public bool ShowPendingDialog(int _planet)
 		{
 			DialogData dialog = null;
-			foreach (var id in m_pendingDialogs)
+			foreach (var id in m_pendingDialogs.ToArray())
 			{
-				if (DialogPool[id].Planet == _planet)
+				if (DialogPool[id].Planet != _planet)
+					continue;
+
+				// DialogPanel.Init never calls back for an empty dialog, so it is recorded at once
+				if (DialogPool[id].DialogLines == null || DialogPool[id].DialogLines.Count == 0)
 				{
-					dialog = DialogPool[id];
-					break;
+					Game.Instance.Player.PersistentData.AddDialogTriggered(id);
+					continue;
 				}
+
+				dialog = DialogPool[id];
+				break;
 			}
 
 			if (dialog == null)
 				return false;
 
 			int dialogId	= dialog.Id;
-			// an empty dialog never calls back, so it is recorded at once
-			if (dialog.DialogLines == null || dialog.DialogLines.Count == 0)
-			{
-				Game.Instance.Player.PersistentData.AddDialogTriggered(dialogId);
-				return false;
-			}
-
 			GameObject panel = GameUI.Instance.DialogPanel;
+			DialogPanel dialogPanel = panel.GetComponent<DialogPanel>();
+			// a dialog cut off when its level was left may have left its commanders and text boxes on stage
+			foreach (var commander in dialogPanel.Commanders)
+				commander.SetActive(false);
+			dialogPanel.TextBoxLeft.SetActive(false);
+			dialogPanel.TextBoxRight.SetActive(false);
+
 			panel.SetActive(true);
-			panel.GetComponent<DialogPanel>().Init(dialog, () =>
+			dialogPanel.Init(dialog, () =>
 			{
 				Game.Instance.Player.PersistentData.AddDialogTriggered(dialogId);
 				panel.SetActive(false);

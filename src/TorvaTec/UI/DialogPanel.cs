@@ -128,6 +128,12 @@ namespace TorvaTec.UI
             AdvanceDialog();
         }
 
+        private void OnDisable()
+        {
+            // A dialog cut off by closing its panel takes no more taps; Init subscribes again.
+            EasyTouch.On_SimpleTap -= OnSimpleTap;
+        }
+
         private void ShowDialogLine()
         {
             // A negative commander index means that side is empty and gets hidden.
@@ -201,6 +207,7 @@ namespace TorvaTec.UI
             if (m_currentLine.Text == string.Empty)
             {
                 TextBoxLeft.SetActive(false);
+                TextBoxRight.SetActive(false);
                 ++m_currentLineIndex;
                 return;
             }
