@@ -83,6 +83,7 @@ namespace TorvaTec
 
             LoadingInProgress = true;
             m_gameDataLoaded =  _loadDataCallback;
+            m_fileName = _name;
 
             List<GK_SavedGame> conflict = GetCurrentConflict();
 

@@ -166,9 +166,9 @@ namespace TorvaTec
 				return;		
 			}
 			SavingInProgress = true;
-			// An open snapshot from an earlier load or save is reused. Otherwise the file is
-			// opened, and the data and playtime wait in fields until the open callback.
-			if (m_saveGame == null || !m_saveGame.IsOpen)
+			// An open snapshot of the same file from an earlier load or save is reused. Otherwise
+			// the file is opened, and the data and playtime wait in fields until the open callback.
+			if (m_saveGame == null || !m_saveGame.IsOpen || m_saveGame.Filename != _filename)
 			{
 				m_saveData = _data;
 				// Seconds become whole milliseconds, truncated: 12.5f becomes 12500.

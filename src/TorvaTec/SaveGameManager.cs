@@ -412,11 +412,11 @@ public class SaveGameManager : MonoBehaviour
 		return false;
 	}
 
-	private bool SaveWithTagsCorrupted(PersistentPlayerData _data, ES2Settings _settings, ref ES2Writer _writer, bool _corruptStars)
+	private bool SaveWithTagsCorrupted(PersistentPlayerData _data, string _fileName, ES2Settings _settings, ref ES2Writer _writer, bool _corruptStars)
 	{
 		try
 		{
-			_writer				= ES2Writer.Create(SAVE_GAME_FILE, _settings);
+			_writer				= ES2Writer.Create(_fileName, _settings);
 			
 			bool success		= false;
 
@@ -811,7 +811,7 @@ public class SaveGameManager : MonoBehaviour
 
 		if (type != "cloud")
 		{
-			SaveWithTagsCorrupted(_data, settings, ref m_es2Writer, _corruptStars);
+			SaveWithTagsCorrupted(_data, _fileName, settings, ref m_es2Writer, _corruptStars);
 			// Local corrupted saves dispose the writer at once; the cloud branch keeps it until
 			// CloudDataSaveCorrupted, because its bytes are read for the upload.
 			m_es2Writer.Dispose();
@@ -820,7 +820,7 @@ public class SaveGameManager : MonoBehaviour
 		else
 		{
 			// 2, save in cloud
-			SaveWithTagsCorrupted(_data, settings, ref m_es2Writer, _corruptStars);
+			SaveWithTagsCorrupted(_data, _fileName, settings, ref m_es2Writer, _corruptStars);
 			m_savedGameInterface.SaveGame(_fileName, CloudDataSaveCorrupted, m_es2Writer.stream.ReadAllBytes(), 
 					_data.PlayTime);
 		}
