@@ -402,7 +402,7 @@ namespace TorvaTec.UI
             if (!int.TryParse(indexString, out index))
                 return;
 
-            var gear = m_rewardedGears[index];
+            var gear = new List<GearData>(m_rewardedShowGears.Keys)[index];
             if (gear == null)
                 return;
 
