@@ -186,6 +186,21 @@ public class SceneBuilder
         WireByHand();
         foreach (GameObject root in Roots)
             root.SetActive(true);
+        CardList(Panel<LevelEditor>().Cards);
+        CardList(Panel<PlayingPanel>().CardsList);
+    }
+
+    // The card lists of the level editor and of test play: a slot for every card of the pool, named after
+    // its card (e.g. "Cards/Shield", "CardsList/Shield").
+    private void CardList(GameObject _list)
+    {
+        foreach (CardData card in GachaManager.Instance.CardPool.Values)
+        {
+            var handler = Child(_list, card.Name).AddComponent<PlayCardHandler>();
+            handler.gameObject.AddComponent<DragHandler>();
+            WireFields(handler, 1);
+            handler.SetNextCard(card, true);
+        }
     }
 
     private void BuildGameUI()
@@ -640,8 +655,8 @@ public class SceneBuilder
         }
     }
 
-    // Converts a command's text to an int, float, bool, string, enum, gear (by id) or a type with an implicit
-    // conversion from one of those.
+    // Converts a command's text to an int, float, bool, string, enum, gear (by id), the player's saved data
+    // ("player") or a type with an implicit conversion from one of those.
     public static object Convert(string _text, Type _type)
     {
         try
@@ -652,6 +667,8 @@ public class SceneBuilder
                 return Enum.Parse(_type, _text, true);
             if (_type == typeof(GearData))
                 return GachaManager.Instance.GearPool[int.Parse(_text, CultureInfo.InvariantCulture)];
+            if (_type == typeof(PersistentPlayerData) && _text == "player")
+                return TorvaTec.Game.Instance.Player.PersistentData;
             if (_type.IsPrimitive)
                 return System.Convert.ChangeType(_text, _type, CultureInfo.InvariantCulture);
         }
