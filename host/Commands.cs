@@ -183,7 +183,7 @@ public class Commands
             for (int i = 0; i < cities.Count; i++)
             {
                 Vector3 p = cities[i].Position, screen = Camera.main.WorldToScreenPoint(p);
-                Console.WriteLine("[Print] city " + i + " owner " + cities[i].Owner.Id + " units " + F(cities[i].Container.VirusCount) +
+                Console.WriteLine("[Print] city " + i + " owner " + cities[i].Owner.Id + (cities[i].NewOwner != null ? " taken by " + cities[i].NewOwner.Id : "") + " units " + F(cities[i].Container.VirusCount) +
                                   " at " + F(p.x) + "," + F(p.z) + " screen " + F(screen.x) + "," + F(screen.y));
             }
             for (int i = 0; i < cities.Count; i++)

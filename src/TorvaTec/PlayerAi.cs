@@ -80,8 +80,8 @@ namespace TorvaTec
 		}
 
 		//-------------------------------------------------------------------------------------------
-		// drops support lines into cities that are stronger than their supporter and connects
-		// every city that has a free connection to its best target.
+		// connects every city that has a free connection to its best target. Lines stay until the
+		// city changes owner: a cut line would lose the units on their way.
 		//
 		private void Think()
 		{
@@ -94,15 +94,6 @@ namespace TorvaTec
 				}
 
 				NodeConnectionHandler handler = city.ConnectionHandler;
-				foreach (Connection connection in handler.Connections)
-				{
-					City target = connection.EndCity;
-					if (target.Owner == m_data && target.Container.VirusCount > city.Container.VirusCount)
-					{
-						handler.CutConnection(connection);
-					}
-				}
-
 				if (handler.Connections.Count >= MaxConnections)
 				{
 					continue;
@@ -118,7 +109,8 @@ namespace TorvaTec
 
 		//-------------------------------------------------------------------------------------------
 		// the reachable city that costs the fewest units, distance included: an enemy or neutral
-		// city the city can take, or an own city that holds less than SupportRatio of its units.
+		// city the city can take, or an own city that holds less than SupportRatio of its units
+		// and supports none of its own, so that units gather in it instead of going round.
 		//
 		private City FindTarget(City _city, List<City> _cities, List<Barrier> _barriers)
 		{
@@ -135,7 +127,7 @@ namespace TorvaTec
 				float cost;
 				if ((other.NewOwner ?? other.Owner) == m_data)
 				{
-					if (other.Container.VirusCount >= units * SupportRatio)
+					if (other.Container.VirusCount >= units * SupportRatio || SupportsOwnCity(other))
 					{
 						continue;
 					}
@@ -161,6 +153,19 @@ namespace TorvaTec
 			}
 
 			return best;
+		}
+
+		private bool SupportsOwnCity(City _city)
+		{
+			foreach (Connection connection in _city.ConnectionHandler.Connections)
+			{
+				if ((connection.EndCity.NewOwner ?? connection.EndCity.Owner) == m_data)
+				{
+					return true;
+				}
+			}
+
+			return false;
 		}
 
 		//-------------------------------------------------------------------------------------------

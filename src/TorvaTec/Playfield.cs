@@ -289,7 +289,7 @@ namespace TorvaTec
                 // covers every city. Pending owners (NewOwner) are counted.
                 if(cityOwner.NumCities >= cityAmount && ready)
                 {
-                    return city.Owner;
+                    return cityOwner;
                 }
             }
 
