@@ -639,11 +639,14 @@ public class SceneBuilder
     // Calls a method by name, public or not, with no argument or one converted from _arg.
     public static object Invoke(object _target, string _method, string _arg)
     {
-        int count = _arg == null ? 0 : 1;
+        // Several arguments are separated by " | ".
+        string[] parts = _arg == null ? new string[0] : _arg.Split(" | ");
         MethodInfo method = Array.Find(_target.GetType().GetMethods(MEMBERS),
-                                _m => _m.Name == _method && _m.GetParameters().Length == count) ??
-                            throw new HostException("no method " + _method + " with " + count + " argument(s) in " + _target.GetType().Name);
-        object[] args = count == 0 ? null : new[] { Convert(_arg, method.GetParameters()[0].ParameterType) };
+                                _m => _m.Name == _method && _m.GetParameters().Length == parts.Length) ??
+                            throw new HostException("no method " + _method + " with " + parts.Length + " argument(s) in " + _target.GetType().Name);
+        object[] args = new object[parts.Length];
+        for (int i = 0; i < parts.Length; i++)
+            args[i] = Convert(parts[i], method.GetParameters()[i].ParameterType);
         try
         {
             return method.Invoke(method.IsStatic ? null : _target, args);
@@ -656,7 +659,7 @@ public class SceneBuilder
     }
 
     // Converts a command's text to an int, float, bool, string, enum, gear (by id), the player's saved data
-    // ("player") or a type with an implicit conversion from one of those.
+    // ("player"), an action that prints its name and value, or a type with an implicit conversion from one of those.
     public static object Convert(string _text, Type _type)
     {
         try
@@ -669,6 +672,8 @@ public class SceneBuilder
                 return GachaManager.Instance.GearPool[int.Parse(_text, CultureInfo.InvariantCulture)];
             if (_type == typeof(PersistentPlayerData) && _text == "player")
                 return TorvaTec.Game.Instance.Player.PersistentData;
+            if (_type == typeof(Action<string>))
+                return (Action<string>) (_value => Console.WriteLine("[Host] " + _text + " called with " + _value));
             if (_type.IsPrimitive)
                 return System.Convert.ChangeType(_text, _type, CultureInfo.InvariantCulture);
         }
