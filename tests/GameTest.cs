@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Advertisements;
-using UnityEngine.Purchasing;
 using Xunit;
 
 // The engine stand-in keeps its scene in statics, so the tests run one after another.
@@ -37,7 +36,6 @@ public abstract class GameTest : IDisposable
         typeof(TorvaTec.SaveGameManager).GetField("m_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         DOTween.KillAll();
         Advertisement.Ready = false;
-        StoreStandIn.Paid = false;
         Application.persistentDataPath = DataPath;
         Application.platform = _platform;
         PlayerLoop.ThrowExceptions = true;
