@@ -3,9 +3,6 @@ using System;
 
 public enum MNDialogResult
 {
-	YES,
-	NO,
-	CLOSED
 }
 
 public static class MNAndroidNative

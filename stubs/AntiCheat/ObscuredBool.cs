@@ -19,11 +19,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			get { return (m_hidden ^ m_key) != 0; }
 		}
 
-		public void RandomizeCryptoKey()
-		{
-			this = new ObscuredBool(Value);
-		}
-
 		public static implicit operator ObscuredBool(bool _value)
 		{
 			return new ObscuredBool(_value);

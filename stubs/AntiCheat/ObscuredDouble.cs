@@ -19,11 +19,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			get { return BitConverter.Int64BitsToDouble(m_hidden ^ m_key); }
 		}
 
-		public void RandomizeCryptoKey()
-		{
-			this = new ObscuredDouble(Value);
-		}
-
 		public static implicit operator ObscuredDouble(double _value)
 		{
 			return new ObscuredDouble(_value);

@@ -19,11 +19,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			get { return BitConverter.Int32BitsToSingle(m_hidden ^ m_key); }
 		}
 
-		public void RandomizeCryptoKey()
-		{
-			this = new ObscuredFloat(Value);
-		}
-
 		public static implicit operator ObscuredFloat(float _value)
 		{
 			return new ObscuredFloat(_value);

@@ -19,13 +19,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			get { return new string(Xor(m_hidden, m_key)); }
 		}
 
-		public void RandomizeCryptoKey()
-		{
-			char[] plain = Xor(m_hidden, m_key);
-			m_key = ObscuredKey.Next();
-			m_hidden = Xor(plain, m_key);
-		}
-
 		private static char[] Xor(char[] _chars, int _key)
 		{
 			var result = new char[_chars.Length];

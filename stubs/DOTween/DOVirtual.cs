@@ -14,11 +14,5 @@ namespace DG.Tweening
 			tween.m_onComplete = _callback;
 			return DOTween.Add(tween);
 		}
-
-		public static Tweener Float(float _from, float _to, float _duration, TweenCallback<float> _onVirtualUpdate)
-		{
-			var tween = new ValueTweener(null, _duration, null, t => _onVirtualUpdate(_from + (_to - _from) * t));
-			return DOTween.Add(tween);
-		}
 	}
 }

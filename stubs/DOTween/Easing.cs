@@ -24,7 +24,7 @@ namespace DG.Tweening
 				case Ease.OutCirc:		return (float)Math.Sqrt(1f - (_t - 1f) * (_t - 1f));
 				case Ease.InOutCirc:	return _t < 0.5f ? (1f - (float)Math.Sqrt(1f - 4f * _t * _t)) / 2f : (1f + (float)Math.Sqrt(1f - (2f * _t - 2f) * (2f * _t - 2f))) / 2f;
 				case Ease.OutBounce:	return OutBounce(_t);
-				default:				return 1f - (1f - _t) * (1f - _t);	// Unset and OutQuad
+				default:				return 1f - (1f - _t) * (1f - _t);	// OutQuad
 			}
 		}
 

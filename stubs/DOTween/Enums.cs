@@ -3,11 +3,8 @@ namespace DG.Tweening
 {
 	public delegate void TweenCallback();
 
-	public delegate void TweenCallback<in T>(T _value);
-
 	public enum Ease
 	{
-		Unset,
 		Linear,
 		InQuad,
 		OutQuad,

@@ -4,11 +4,6 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-	public enum RotateMode
-	{
-		Fast
-	}
-
 	public static class ShortcutExtensions
 	{
 		internal static Vector3 Lerp(Vector3 _a, Vector3 _b, float _t)
@@ -31,36 +26,10 @@ namespace DG.Tweening
 			return DOTween.Add(new ValueTweener(_target, _duration, _startup, _apply));
 		}
 
-		public static Tweener DOMove(this Transform _target, Vector3 _endValue, float _duration, bool _snapping = false)
-		{
-			Vector3 start = Vector3.zero;
-			return To(_target, _duration, () => start = _target.position, t => _target.position = Snap(Lerp(start, _endValue, t), _snapping));
-		}
-
 		public static Tweener DOLocalMove(this Transform _target, Vector3 _endValue, float _duration, bool _snapping = false)
 		{
 			Vector3 start = Vector3.zero;
 			return To(_target, _duration, () => start = _target.localPosition, t => _target.localPosition = Snap(Lerp(start, _endValue, t), _snapping));
-		}
-
-		public static Tweener DOScale(this Transform _target, Vector3 _endValue, float _duration)
-		{
-			Vector3 start = Vector3.zero;
-			return To(_target, _duration, () => start = _target.localScale, t => _target.localScale = Lerp(start, _endValue, t));
-		}
-
-		public static Tweener DOScale(this Transform _target, float _endValue, float _duration)
-		{
-			return DOScale(_target, new Vector3(_endValue, _endValue, _endValue), _duration);
-		}
-
-		/// <summary>
-		/// Turns the euler angles straight from the current ones to _endValue.
-		/// </summary>
-		public static Tweener DORotate(this Transform _target, Vector3 _endValue, float _duration, RotateMode _mode = RotateMode.Fast)
-		{
-			Vector3 start = Vector3.zero;
-			return To(_target, _duration, () => start = _target.eulerAngles, t => _target.eulerAngles = Lerp(start, _endValue, t));
 		}
 
 		/// <summary>
@@ -108,38 +77,16 @@ namespace DG.Tweening
 			});
 		}
 
-		public static Tweener DOColor(this Material _target, Color _endValue, float _duration)
-		{
-			Color start = Color.black;
-			return To(_target, _duration, () => start = _target.color, t => _target.color = Lerp(start, _endValue, t));
-		}
-
 		public static Tweener DOColor(this Material _target, Color _endValue, string _property, float _duration)
 		{
 			Color start = Color.black;
 			return To(_target, _duration, () => start = _target.GetColor(_property), t => _target.SetColor(_property, Lerp(start, _endValue, t)));
 		}
 
-		public static Tweener DOFade(this Material _target, float _endValue, float _duration)
-		{
-			float start = 0f;
-			return To(_target, _duration, () => start = _target.color.a, t =>
-			{
-				Color c = _target.color;
-				c.a = start + (_endValue - start) * t;
-				_target.color = c;
-			});
-		}
-
 		/// <summary>
 		/// Kills the tweens that run on this component; returns how many.
 		/// </summary>
 		public static int DOKill(this Component _target, bool _complete = false)
-		{
-			return DOTween.Kill(_target, _complete);
-		}
-
-		public static int DOKill(this Material _target, bool _complete = false)
 		{
 			return DOTween.Kill(_target, _complete);
 		}

@@ -12,13 +12,10 @@ namespace DG.Tweening
 		internal LoopType m_loopType = LoopType.Restart;
 		internal Ease m_ease = Ease.OutQuad;
 		internal bool m_unscaled;
-		internal bool m_autoKill = true;
 		internal bool m_recyclable;
 
 		internal TweenCallback m_onStart;
-		internal TweenCallback m_onUpdate;
 		internal TweenCallback m_onComplete;
-		internal TweenCallback m_onKill;
 
 		internal bool m_active = true;
 		internal bool m_playing = true;
@@ -85,9 +82,6 @@ namespace DG.Tweening
 			int loop = m_duration > 0f ? (int)(m_position / m_duration) : 0;
 			float fraction = m_duration > 0f ? (m_position - loop * m_duration) / m_duration : 1f;
 			ApplyEased(m_loopType == LoopType.Yoyo && loop % 2 == 1 ? 1f - fraction : fraction);
-
-			if (m_onUpdate != null)
-				m_onUpdate();
 		}
 
 		private void ApplyEased(float _fraction)
@@ -96,7 +90,7 @@ namespace DG.Tweening
 		}
 
 		/// <summary>
-		/// Goes to the end value of the last loop, calls OnComplete and, with auto kill, kills.
+		/// Goes to the end value of the last loop, calls OnComplete and kills the tween.
 		/// </summary>
 		internal void Finish()
 		{
@@ -116,12 +110,9 @@ namespace DG.Tweening
 			m_completed = true;
 			m_playing = false;
 
-			if (m_onUpdate != null)
-				m_onUpdate();
 			if (m_onComplete != null)
 				m_onComplete();
-			if (m_autoKill)
-				DoKill(false);
+			DoKill(false);
 		}
 
 		internal void DoKill(bool _complete)
@@ -130,30 +121,10 @@ namespace DG.Tweening
 				return;
 
 			if (_complete)
-			{
-				bool autoKill = m_autoKill;
-				m_autoKill = false;
 				Finish();
-				m_autoKill = autoKill;
-			}
 
 			m_active = false;
 			m_playing = false;
-			if (m_onKill != null)
-				m_onKill();
-		}
-
-		internal void DoRestart()
-		{
-			if (!m_active)
-				return;
-
-			m_position = 0f;
-			m_delayLeft = m_delay;
-			m_completed = false;
-			m_playing = true;
-			if (m_started)
-				ApplyEased(0f);
 		}
 	}
 

@@ -9,12 +9,6 @@ namespace DG.Tweening
 				_t.DoKill(_complete);
 		}
 
-		public static void Complete(this Tween _t)
-		{
-			if (_t != null)
-				_t.Finish();
-		}
-
 		public static T Play<T>(this T _t) where T : Tween
 		{
 			if (_t != null && _t.m_active && !_t.m_completed)
@@ -29,20 +23,9 @@ namespace DG.Tweening
 			return _t;
 		}
 
-		public static void Restart(this Tween _t)
-		{
-			if (_t != null)
-				_t.DoRestart();
-		}
-
 		public static bool IsPlaying(this Tween _t)
 		{
 			return _t != null && _t.m_active && _t.m_playing;
-		}
-
-		public static bool IsActive(this Tween _t)
-		{
-			return _t != null && _t.m_active;
 		}
 	}
 }

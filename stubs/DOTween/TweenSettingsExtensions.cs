@@ -14,12 +14,6 @@ namespace DG.Tweening
 			return _t;
 		}
 
-		public static T SetLoops<T>(this T _t, int _loops) where T : Tween
-		{
-			_t.m_loops = _loops == 0 ? 1 : _loops;
-			return _t;
-		}
-
 		public static T SetLoops<T>(this T _t, int _loops, LoopType _loopType) where T : Tween
 		{
 			_t.m_loops = _loops == 0 ? 1 : _loops;
@@ -48,33 +42,15 @@ namespace DG.Tweening
 			return _t;
 		}
 
-		public static T SetAutoKill<T>(this T _t, bool _autoKillOnCompletion = true) where T : Tween
-		{
-			_t.m_autoKill = _autoKillOnCompletion;
-			return _t;
-		}
-
 		public static T OnStart<T>(this T _t, TweenCallback _action) where T : Tween
 		{
 			_t.m_onStart = _action;
 			return _t;
 		}
 
-		public static T OnUpdate<T>(this T _t, TweenCallback _action) where T : Tween
-		{
-			_t.m_onUpdate = _action;
-			return _t;
-		}
-
 		public static T OnComplete<T>(this T _t, TweenCallback _action) where T : Tween
 		{
 			_t.m_onComplete = _action;
-			return _t;
-		}
-
-		public static T OnKill<T>(this T _t, TweenCallback _action) where T : Tween
-		{
-			_t.m_onKill = _action;
 			return _t;
 		}
 	}

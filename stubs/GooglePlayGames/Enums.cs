@@ -3,7 +3,6 @@ namespace GooglePlayGames.BasicApi
 {
 	public enum DataSource
 	{
-		ReadCacheOrNetwork,
 		ReadNetworkOnly
 	}
 }
@@ -19,7 +18,6 @@ namespace GooglePlayGames.BasicApi.SavedGame
 	public enum SavedGameRequestStatus
 	{
 		Success = 1,
-		InternalError = -2,
 		AuthenticationError = -3,
 		BadInputError = -4
 	}

@@ -18,7 +18,5 @@ namespace GooglePlayGames.BasicApi.SavedGame
 	{
 		bool IsOpen { get; }
 		string Filename { get; }
-		string Description { get; }
-		TimeSpan TotalTimePlayed { get; }
 	}
 }

@@ -7,13 +7,6 @@ namespace UnityEngine
 	public sealed class Camera : Behaviour
 	{
 		public float fieldOfView { get; set; } = 60f;
-		public bool orthographic { get; set; }
-		public float orthographicSize { get; set; } = 5f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
-		public float aspect { get { return (float)Screen.width / Screen.height; } }
-		public int pixelWidth { get { return Screen.width; } }
-		public int pixelHeight { get { return Screen.height; } }
 
 		public static Camera main
 		{
@@ -57,9 +50,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 WorldToViewportPoint(Vector3 _position) { return ScreenToViewportPoint(WorldToScreenPoint(_position)); }
-		public Vector3 ViewportToWorldPoint(Vector3 _position) { return ScreenToWorldPoint(ViewportToScreenPoint(_position)); }
 		public Vector3 ScreenToViewportPoint(Vector3 _position) { return new Vector3(_position.x / Screen.width, _position.y / Screen.height, _position.z); }
-		public Vector3 ViewportToScreenPoint(Vector3 _position) { return new Vector3(_position.x * Screen.width, _position.y * Screen.height, _position.z); }
-		public Ray ViewportPointToRay(Vector3 _position) { return ScreenPointToRay(ViewportToScreenPoint(_position)); }
 	}
 }

@@ -23,15 +23,12 @@ namespace UnityEngine
 		internal override string GetName() { return m_gameObject != null ? m_gameObject.name : base.GetName(); }
 		internal override void SetName(string _name) { if (m_gameObject != null) m_gameObject.name = _name; else base.SetName(_name); }
 
-		public bool CompareTag(string _tag) { return m_gameObject.CompareTag(_tag); }
-
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
 		public Component GetComponent(Type _type) { return m_gameObject.GetComponent(_type); }
 		public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool _includeInactive) { return m_gameObject.GetComponentInChildren<T>(_includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool _includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(_includeInactive); }
-		public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
 	}
 
 	public class Behaviour : Component
@@ -50,8 +47,6 @@ namespace UnityEngine
 				PlayerLoop.Refresh(this);
 			}
 		}
-
-		public bool isActiveAndEnabled { get { return m_enableSent; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -69,11 +64,5 @@ namespace UnityEngine
 			}
 			return PlayerLoop.StartCoroutine(this, _routine);
 		}
-
-		public void StopCoroutine(Coroutine _routine) { PlayerLoop.StopCoroutines(this, _routine, null); }
-		public void StopCoroutine(IEnumerator _routine) { PlayerLoop.StopCoroutines(this, null, _routine); }
-		public void StopAllCoroutines() { PlayerLoop.StopCoroutines(this, null, null); }
-
-		public static void print(object _message) { Debug.Log(_message); }
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Events: UnityAction delegates and UnityEvent lists of runtime
-// listeners (AddListener, RemoveListener, RemoveAllListeners, Invoke).
+// listeners (AddListener, RemoveAllListeners, Invoke).
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -14,7 +14,6 @@ namespace UnityEngine.Events
 		readonly List<UnityAction> m_listeners = new List<UnityAction>();
 
 		public void AddListener(UnityAction _call) { m_listeners.Add(_call); }
-		public void RemoveListener(UnityAction _call) { m_listeners.Remove(_call); }
 		public void RemoveAllListeners() { m_listeners.Clear(); }
 
 		public void Invoke()
@@ -29,8 +28,6 @@ namespace UnityEngine.Events
 		readonly List<UnityAction<T0>> m_listeners = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> _call) { m_listeners.Add(_call); }
-		public void RemoveListener(UnityAction<T0> _call) { m_listeners.Remove(_call); }
-		public void RemoveAllListeners() { m_listeners.Clear(); }
 
 		public void Invoke(T0 _arg0)
 		{

@@ -17,8 +17,6 @@ namespace UnityEngine
 		readonly RectTransform m_transform;
 		string m_tag = "Untagged";
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string _name, params Type[] _components)
 		{
 			name = _name;
@@ -38,8 +36,6 @@ namespace UnityEngine
 			get { return m_tag; }
 			set { m_tag = value ?? "Untagged"; }
 		}
-
-		public bool CompareTag(string _tag) { return m_tag == _tag; }
 
 		//-------------------------------------------------------------------------------------------
 		// activation
@@ -122,19 +118,6 @@ namespace UnityEngine
 			var result = new List<T>();
 			Collect(result, true, _includeInactive);
 			return result.ToArray();
-		}
-
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_transform; t != null; t = t.parent)
-			{
-				if (!t.m_gameObject.activeInHierarchy)
-					continue;
-				T found = t.m_gameObject.GetComponent<T>();
-				if (found != null)
-					return found;
-			}
-			return default(T);
 		}
 
 		// Depth first, the object itself first; inactive objects only when asked.

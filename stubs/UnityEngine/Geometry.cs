@@ -10,17 +10,8 @@ namespace UnityEngine
 		public Color(float _r, float _g, float _b, float _a) { r = _r; g = _g; b = _b; a = _a; }
 		public Color(float _r, float _g, float _b) : this(_r, _g, _b, 1f) { }
 
-		public static Color red { get { return new Color(1f, 0f, 0f); } }
-		public static Color green { get { return new Color(0f, 1f, 0f); } }
-		public static Color blue { get { return new Color(0f, 0f, 1f); } }
 		public static Color white { get { return new Color(1f, 1f, 1f); } }
 		public static Color black { get { return new Color(0f, 0f, 0f); } }
-		public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f); } }
-		public static Color cyan { get { return new Color(0f, 1f, 1f); } }
-		public static Color magenta { get { return new Color(1f, 0f, 1f); } }
-		public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f); } }
-		public static Color grey { get { return gray; } }
-		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
 		public static Color Lerp(Color _a, Color _b, float _t) { return LerpUnclamped(_a, _b, Mathf.Clamp01(_t)); }
 		public static Color LerpUnclamped(Color _a, Color _b, float _t)
@@ -29,15 +20,6 @@ namespace UnityEngine
 		}
 
 		public static Color operator +(Color _a, Color _b) { return new Color(_a.r + _b.r, _a.g + _b.g, _a.b + _b.b, _a.a + _b.a); }
-		public static Color operator -(Color _a, Color _b) { return new Color(_a.r - _b.r, _a.g - _b.g, _a.b - _b.b, _a.a - _b.a); }
-		public static Color operator *(Color _a, Color _b) { return new Color(_a.r * _b.r, _a.g * _b.g, _a.b * _b.b, _a.a * _b.a); }
-		public static Color operator *(Color _a, float _f) { return new Color(_a.r * _f, _a.g * _f, _a.b * _f, _a.a * _f); }
-		public static Color operator *(float _f, Color _a) { return _a * _f; }
-		public static Color operator /(Color _a, float _f) { return new Color(_a.r / _f, _a.g / _f, _a.b / _f, _a.a / _f); }
-		public static bool operator ==(Color _a, Color _b) { return (_a.r - _b.r) * (_a.r - _b.r) + (_a.g - _b.g) * (_a.g - _b.g) + (_a.b - _b.b) * (_a.b - _b.b) + (_a.a - _b.a) * (_a.a - _b.a) < 1e-10f; }
-		public static bool operator !=(Color _a, Color _b) { return !(_a == _b); }
-		public static implicit operator Vector4(Color _c) { return new Vector4(_c.r, _c.g, _c.b, _c.a); }
-		public static implicit operator Color(Vector4 _v) { return new Color(_v.x, _v.y, _v.z, _v.w); }
 
 		public override bool Equals(object _o) { return _o is Color c && r.Equals(c.r) && g.Equals(c.g) && b.Equals(c.b) && a.Equals(c.a); }
 		public override int GetHashCode() { return r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1); }
@@ -61,10 +43,6 @@ namespace UnityEngine
 		public float x, y, width, height;
 
 		public Rect(float _x, float _y, float _width, float _height) { x = _x; y = _y; width = _width; height = _height; }
-		public Rect(Vector2 _position, Vector2 _size) : this(_position.x, _position.y, _size.x, _size.y) { }
-
-		public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-		public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
 		public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
 		public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } set { x = value.x - width / 2f; y = value.y - height / 2f; } }
 		public Vector2 min { get { return new Vector2(xMin, yMin); } }
@@ -73,10 +51,6 @@ namespace UnityEngine
 		public float yMin { get { return Mathf.Min(y, y + height); } set { float m = yMax; y = value; height = m - value; } }
 		public float xMax { get { return Mathf.Max(x, x + width); } set { width = value - x; } }
 		public float yMax { get { return Mathf.Max(y, y + height); } set { height = value - y; } }
-
-		public bool Contains(Vector2 _p) { return _p.x >= xMin && _p.x < xMax && _p.y >= yMin && _p.y < yMax; }
-		public bool Contains(Vector3 _p) { return Contains((Vector2)_p); }
-		public bool Overlaps(Rect _o) { return _o.xMax > xMin && _o.xMin < xMax && _o.yMax > yMin && _o.yMin < yMax; }
 
 		public static bool operator ==(Rect _a, Rect _b) { return _a.x == _b.x && _a.y == _b.y && _a.width == _b.width && _a.height == _b.height; }
 		public static bool operator !=(Rect _a, Rect _b) { return !(_a == _b); }
@@ -91,9 +65,7 @@ namespace UnityEngine
 
 		public Bounds(Vector3 _center, Vector3 _size) { m_center = _center; m_extents = _size * 0.5f; }
 
-		public Vector3 center { get { return m_center; } set { m_center = value; } }
 		public Vector3 extents { get { return m_extents; } set { m_extents = value; } }
-		public Vector3 size { get { return m_extents * 2f; } set { m_extents = value * 0.5f; } }
 		public Vector3 min { get { return m_center - m_extents; } set { SetMinMax(value, max); } }
 		public Vector3 max { get { return m_center + m_extents; } set { SetMinMax(min, value); } }
 
@@ -105,48 +77,6 @@ namespace UnityEngine
 
 		public void Encapsulate(Vector3 _point) { SetMinMax(Vector3.Min(min, _point), Vector3.Max(max, _point)); }
 		public void Encapsulate(Bounds _b) { Encapsulate(_b.min); Encapsulate(_b.max); }
-		public void Expand(float _amount) { m_extents += Vector3.one * (_amount * 0.5f); }
-
-		public bool Contains(Vector3 _p)
-		{
-			Vector3 lo = min, hi = max;
-			return _p.x >= lo.x && _p.x <= hi.x && _p.y >= lo.y && _p.y <= hi.y && _p.z >= lo.z && _p.z <= hi.z;
-		}
-
-		public bool Intersects(Bounds _b)
-		{
-			Vector3 lo = min, hi = max, blo = _b.min, bhi = _b.max;
-			return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
-		}
-
-		public Vector3 ClosestPoint(Vector3 _p) { return Vector3.Min(Vector3.Max(_p, min), max); }
-
-		public bool IntersectRay(Ray _ray) { return IntersectRay(_ray, out float _); }
-
-		// Slab test; a ray starting inside reports distance 0.
-		public bool IntersectRay(Ray _ray, out float _distance)
-		{
-			float tMin = 0f, tMax = float.PositiveInfinity;
-			Vector3 lo = min, hi = max;
-			for (int i = 0; i < 3; i++)
-			{
-				float o = _ray.origin[i], d = _ray.direction[i];
-				if (Mathf.Abs(d) < 1e-9f)
-				{
-					if (o < lo[i] || o > hi[i])
-					{
-						_distance = 0f;
-						return false;
-					}
-					continue;
-				}
-				float t1 = (lo[i] - o) / d, t2 = (hi[i] - o) / d;
-				tMin = Mathf.Max(tMin, Mathf.Min(t1, t2));
-				tMax = Mathf.Min(tMax, Mathf.Max(t1, t2));
-			}
-			_distance = tMin;
-			return tMin <= tMax;
-		}
 
 		public override string ToString() { return "Center: " + m_center + ", Extents: " + m_extents; }
 	}

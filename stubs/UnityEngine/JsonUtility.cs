@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.JsonUtility on System.Text.Json: like Unity it reads and writes
+// Stand-in for Unity's UnityEngine.JsonUtility on System.Text.Json: like Unity it reads
 // fields (public ones, and private ones marked [SerializeField]; not [NonSerialized] ones), never
 // properties. Enums may be written by name or number.
 using System;
@@ -11,7 +11,7 @@ namespace UnityEngine
 {
 	public static class JsonUtility
 	{
-		static readonly JsonSerializerOptions s_options = Options(false), s_pretty = Options(true);
+		static readonly JsonSerializerOptions s_options = Options(false);
 
 		static JsonSerializerOptions Options(bool _indented)
 		{
@@ -51,8 +51,5 @@ namespace UnityEngine
 		}
 
 		public static T FromJson<T>(string _json) { return JsonSerializer.Deserialize<T>(_json, s_options); }
-		public static object FromJson(string _json, Type _type) { return JsonSerializer.Deserialize(_json, _type, s_options); }
-		public static string ToJson(object _obj) { return ToJson(_obj, false); }
-		public static string ToJson(object _obj, bool _prettyPrint) { return JsonSerializer.Serialize(_obj, _obj.GetType(), _prettyPrint ? s_pretty : s_options); }
 	}
 }

@@ -119,9 +119,6 @@ namespace UnityEngine
 			return _v + t * _q.w + Vector3.Cross(u, t);
 		}
 
-		public static bool operator ==(Quaternion _a, Quaternion _b) { return Dot(_a, _b) > 0.999999f; }
-		public static bool operator !=(Quaternion _a, Quaternion _b) { return !(_a == _b); }
-
 		public override bool Equals(object _o) { return _o is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w); }
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
 		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w); }
@@ -131,60 +128,30 @@ namespace UnityEngine
 	{
 		public const float PI = (float)Math.PI;
 		public const float Infinity = float.PositiveInfinity;
-		public const float NegativeInfinity = float.NegativeInfinity;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
-		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Abs(float _f) { return Math.Abs(_f); }
-		public static int Abs(int _i) { return Math.Abs(_i); }
 		public static float Min(float _a, float _b) { return _a < _b ? _a : _b; }
 		public static int Min(int _a, int _b) { return _a < _b ? _a : _b; }
-		public static float Min(params float[] _values) { float m = _values.Length > 0 ? _values[0] : 0f; foreach (float v in _values) m = Min(m, v); return m; }
 		public static float Max(float _a, float _b) { return _a > _b ? _a : _b; }
-		public static int Max(int _a, int _b) { return _a > _b ? _a : _b; }
-		public static float Max(params float[] _values) { float m = _values.Length > 0 ? _values[0] : 0f; foreach (float v in _values) m = Max(m, v); return m; }
 		public static float Clamp(float _value, float _min, float _max) { return _value < _min ? _min : _value > _max ? _max : _value; }
 		public static int Clamp(int _value, int _min, int _max) { return _value < _min ? _min : _value > _max ? _max : _value; }
 		public static float Clamp01(float _value) { return Clamp(_value, 0f, 1f); }
-		public static float Sign(float _f) { return _f >= 0f ? 1f : -1f; }
-		public static bool Approximately(float _a, float _b) { return Abs(_b - _a) < Max(1e-6f * Max(Abs(_a), Abs(_b)), Epsilon * 8f); }
 
 		public static float Sqrt(float _f) { return (float)Math.Sqrt(_f); }
-		public static float Pow(float _f, float _p) { return (float)Math.Pow(_f, _p); }
-		public static float Exp(float _p) { return (float)Math.Exp(_p); }
-		public static float Log(float _f) { return (float)Math.Log(_f); }
-		public static float Log(float _f, float _base) { return (float)Math.Log(_f, _base); }
-		public static float Log10(float _f) { return (float)Math.Log10(_f); }
 		public static float Sin(float _f) { return (float)Math.Sin(_f); }
 		public static float Cos(float _f) { return (float)Math.Cos(_f); }
 		public static float Tan(float _f) { return (float)Math.Tan(_f); }
 		public static float Asin(float _f) { return (float)Math.Asin(_f); }
-		public static float Acos(float _f) { return (float)Math.Acos(_f); }
-		public static float Atan(float _f) { return (float)Math.Atan(_f); }
 		public static float Atan2(float _y, float _x) { return (float)Math.Atan2(_y, _x); }
 
 		public static float Round(float _f) { return (float)Math.Round(_f); }
 		public static int RoundToInt(float _f) { return (int)Math.Round(_f); }
 		public static float Floor(float _f) { return (float)Math.Floor(_f); }
-		public static int FloorToInt(float _f) { return (int)Math.Floor(_f); }
-		public static float Ceil(float _f) { return (float)Math.Ceiling(_f); }
-		public static int CeilToInt(float _f) { return (int)Math.Ceiling(_f); }
 
 		public static float Lerp(float _a, float _b, float _t) { return _a + (_b - _a) * Clamp01(_t); }
-		public static float LerpUnclamped(float _a, float _b, float _t) { return _a + (_b - _a) * _t; }
-		public static float InverseLerp(float _a, float _b, float _value) { return _a != _b ? Clamp01((_value - _a) / (_b - _a)) : 0f; }
-		public static float LerpAngle(float _a, float _b, float _t) { return _a + DeltaAngle(_a, _b) * Clamp01(_t); }
-		public static float MoveTowards(float _current, float _target, float _maxDelta) { return Abs(_target - _current) <= _maxDelta ? _target : _current + Sign(_target - _current) * _maxDelta; }
-		public static float SmoothStep(float _from, float _to, float _t) { _t = Clamp01(_t); _t = -2f * _t * _t * _t + 3f * _t * _t; return _to * _t + _from * (1f - _t); }
 		public static float Repeat(float _t, float _length) { return Clamp(_t - Floor(_t / _length) * _length, 0f, _length); }
-		public static float PingPong(float _t, float _length) { _t = Repeat(_t, _length * 2f); return _length - Abs(_t - _length); }
-
-		public static float DeltaAngle(float _current, float _target)
-		{
-			float d = Repeat(_target - _current, 360f);
-			return d > 180f ? d - 360f : d;
-		}
 
 		public static float SmoothDamp(float _current, float _target, ref float _velocity, float _smoothTime, float _maxSpeed = Infinity)
 		{
@@ -220,16 +187,6 @@ namespace UnityEngine
 
 		public static float value { get { return (float)s_random.NextDouble(); } }
 		public static float Range(float _min, float _max) { return _min + (_max - _min) * value; }
-		public static int Range(int _min, int _max) { return _max <= _min ? _min : s_random.Next(_min, _max); }
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				float a = value * 2f * Mathf.PI, r = Mathf.Sqrt(value);
-				return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
-			}
-		}
 
 	}
 }

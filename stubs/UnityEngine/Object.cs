@@ -25,8 +25,6 @@ namespace UnityEngine
 		internal virtual string GetName() { return m_name; }
 		internal virtual void SetName(string _name) { m_name = _name ?? string.Empty; }
 
-		public int GetInstanceID() { return m_instanceId; }
-
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 		public override int GetHashCode() { return m_instanceId; }
 		public override bool Equals(object _other) { return _other is Object o ? this == o : _other == null && IsNull(this); }
@@ -52,12 +50,6 @@ namespace UnityEngine
 		{
 			if (!IsNull(_obj))
 				PlayerLoop.QueueDestroy(_obj, _delay);
-		}
-
-		public static void DestroyImmediate(Object _obj)
-		{
-			if (!IsNull(_obj))
-				PlayerLoop.DestroyNow(_obj);
 		}
 
 		//-------------------------------------------------------------------------------------------
@@ -95,14 +87,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T _original, Transform _parent, bool _worldPositionStays) where T : Object
 		{
 			return (T)Clone(_original, _parent, _worldPositionStays, Vector3.zero, Quaternion.identity);
-		}
-		public static T Instantiate<T>(T _original, Vector3 _position, Quaternion _rotation) where T : Object
-		{
-			return (T)Clone(_original, null, false, _position, _rotation, true);
-		}
-		public static T Instantiate<T>(T _original, Vector3 _position, Quaternion _rotation, Transform _parent) where T : Object
-		{
-			return (T)Clone(_original, _parent, false, _position, _rotation, true);
 		}
 
 		static Object Clone(Object _original, Transform _parent, bool _stays, Vector3 _pos, Quaternion _rot, bool _place = false)
@@ -188,24 +172,15 @@ namespace UnityEngine
 	}
 
 	// Stand-in for Unity's attributes: markers only.
-	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string _menuName) { } public AddComponentMenu(string _menuName, int _order) { } }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string _menuName) { } }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ImageEffectTransformsToLDR : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string _header) { } }
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float _height) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float _min, float _max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string _tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int _minLines, int _maxLines) { } }
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
 		public Type m_Type0, m_Type1, m_Type2;
-		public RequireComponent(Type _type) { m_Type0 = _type; }
-		public RequireComponent(Type _type, Type _type1) { m_Type0 = _type; m_Type1 = _type1; }
-		public RequireComponent(Type _type, Type _type1, Type _type2) { m_Type0 = _type; m_Type1 = _type1; m_Type2 = _type2; }
 	}
 }

@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityEngine.Physics and colliders: ray and sphere queries over the enabled
 // colliders of active objects. A SphereCollider is its centre and radius (times the largest scale
-// axis), a BoxCollider a box in its transform's space, a MeshCollider the world Bounds it is given
-// (default: a unit box in its transform's space). Like Unity, a ray starting inside a collider misses it.
+// axis), a BoxCollider a box in its transform's space, a MeshCollider a unit box in its transform's
+// space. Like Unity, a ray starting inside a collider misses it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,19 +18,9 @@ namespace UnityEngine
 			return hits.Length > 0;
 		}
 
-		public static bool Raycast(Ray _ray, float _maxDistance = Mathf.Infinity, int _layerMask = DefaultRaycastLayers)
-		{
-			return Raycast(_ray, out RaycastHit _, _maxDistance, _layerMask);
-		}
-
 		public static bool Raycast(Vector3 _origin, Vector3 _direction, float _maxDistance = Mathf.Infinity, int _layerMask = DefaultRaycastLayers)
 		{
 			return Raycast(new Ray(_origin, _direction), out RaycastHit _, _maxDistance, _layerMask);
-		}
-
-		public static bool Raycast(Vector3 _origin, Vector3 _direction, out RaycastHit _hitInfo, float _maxDistance = Mathf.Infinity, int _layerMask = DefaultRaycastLayers)
-		{
-			return Raycast(new Ray(_origin, _direction), out _hitInfo, _maxDistance, _layerMask);
 		}
 
 		public static RaycastHit[] RaycastAll(Vector3 _origin, Vector3 _direction, float _maxDistance = Mathf.Infinity, int _layerMask = DefaultRaycastLayers)
@@ -75,7 +65,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
 
 		public Bounds bounds { get { return GetBounds(); } }
 
@@ -193,39 +182,5 @@ namespace UnityEngine
 
 	public class MeshCollider : Collider
 	{
-		Bounds? m_bounds;
-
-		// Not Unity API as a setter: the host gives the mesh's world bounds.
-		public new Bounds bounds
-		{
-			get { return GetBounds(); }
-			set { m_bounds = value; }
-		}
-
-		internal override Bounds GetBounds() { return m_bounds ?? base.GetBounds(); }
-
-		internal override bool RaycastShape(Ray _ray, out float _distance, out Vector3 _normal)
-		{
-			_normal = Vector3.up;
-			_distance = 0f;
-			if (m_bounds == null)
-				return base.RaycastShape(_ray, out _distance, out _normal);
-			Bounds b = m_bounds.Value;
-			if (b.Contains(_ray.origin) || !b.IntersectRay(_ray, out _distance))
-				return false;
-			Vector3 p = _ray.GetPoint(_distance) - b.center, e = b.extents;
-			int axis = 0;
-			for (int i = 1; i < 3; i++)
-				if (Mathf.Abs(p[i]) / Mathf.Max(e[i], 1e-6f) > Mathf.Abs(p[axis]) / Mathf.Max(e[axis], 1e-6f))
-					axis = i;
-			_normal = Vector3.zero;
-			_normal[axis] = Mathf.Sign(p[axis]);
-			return true;
-		}
-
-		internal override bool OverlapsSphere(Vector3 _p, float _r)
-		{
-			return m_bounds == null ? base.OverlapsSphere(_p, _r) : Vector3.Distance(m_bounds.Value.ClosestPoint(_p), _p) <= _r;
-		}
 	}
 }

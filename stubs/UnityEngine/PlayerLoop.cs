@@ -1,7 +1,7 @@
 // Stand-in for Unity's player loop, Time, coroutines and yield instructions. Not Unity API:
 // PlayerLoop.Step runs one frame (Start, Update, coroutines, LateUpdate, OnFrame, end-of-frame
-// coroutines, deferred Destroy); PlayerLoop.Reset clears the scene for tests; PlayerLoop.SetPause
-// sends OnApplicationPause. Unity's messages are found by reflection, private ones and those declared
+// coroutines, deferred Destroy); PlayerLoop.Reset clears the scene for tests.
+// Unity's messages are found by reflection, private ones and those declared
 // in base classes too; an exception in one is logged (or rethrown when ThrowExceptions is set).
 using System;
 using System.Collections;
@@ -59,11 +59,6 @@ namespace UnityEngine
 				foreach (KeyValuePair<Object, float> p in due)
 					DestroyNow(p.Key);
 			}
-		}
-
-		public static void SetPause(bool _paused)
-		{
-			SendToAll("OnApplicationPause", _paused);
 		}
 
 		public static void Reset()
@@ -448,7 +443,6 @@ namespace UnityEngine
 	public sealed class WaitForSecondsRealtime : YieldInstruction
 	{
 		internal readonly float m_seconds;
-		public WaitForSecondsRealtime(float _time) { m_seconds = _time; }
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
@@ -459,7 +453,6 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; private set; }
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float realtimeSinceStartup { get { return unscaledTime; } }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;

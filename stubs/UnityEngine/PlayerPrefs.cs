@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.PlayerPrefs: ints, floats and strings kept in the JSON file
+// Stand-in for Unity's UnityEngine.PlayerPrefs: ints and strings kept in the JSON file
 // PlayerPrefs.json under Application.persistentDataPath. Every change is written at once (so a run
 // that ends without Save keeps them); it is read again when persistentDataPath changes.
 using System.Collections.Generic;
@@ -12,14 +12,12 @@ namespace UnityEngine
 		sealed class Store
 		{
 			public Dictionary<string, int> Ints { get; set; } = new Dictionary<string, int>();
-			public Dictionary<string, float> Floats { get; set; } = new Dictionary<string, float>();
 			public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
 		}
 
 		static readonly JsonSerializerOptions s_options = new JsonSerializerOptions
 		{
-			WriteIndented = true,
-			NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals
+			WriteIndented = true
 		};
 		static Store s_store;
 		static string s_loadedPath;
@@ -42,21 +40,12 @@ namespace UnityEngine
 		internal static void Unload() { s_store = null; }
 
 		public static int GetInt(string _key, int _default = 0) { return Data.Ints.TryGetValue(_key, out int v) ? v : _default; }
-		public static float GetFloat(string _key, float _default = 0f) { return Data.Floats.TryGetValue(_key, out float v) ? v : _default; }
 		public static string GetString(string _key, string _default = "") { return Data.Strings.TryGetValue(_key, out string v) ? v : _default; }
-		public static bool HasKey(string _key) { return Data.Ints.ContainsKey(_key) || Data.Floats.ContainsKey(_key) || Data.Strings.ContainsKey(_key); }
+		public static bool HasKey(string _key) { return Data.Ints.ContainsKey(_key) || Data.Strings.ContainsKey(_key); }
 
 		public static void SetInt(string _key, int _value) { Remove(_key); Data.Ints[_key] = _value; Save(); }
-		public static void SetFloat(string _key, float _value) { Remove(_key); Data.Floats[_key] = _value; Save(); }
 		public static void SetString(string _key, string _value) { Remove(_key); Data.Strings[_key] = _value ?? string.Empty; Save(); }
 		public static void DeleteKey(string _key) { Remove(_key); Save(); }
-
-		public static void DeleteAll()
-		{
-			s_store = new Store();
-			s_loadedPath = FilePath;
-			Save();
-		}
 
 		public static void Save()
 		{
@@ -67,7 +56,6 @@ namespace UnityEngine
 		static void Remove(string _key)
 		{
 			Data.Ints.Remove(_key);
-			Data.Floats.Remove(_key);
 			Data.Strings.Remove(_key);
 		}
 	}

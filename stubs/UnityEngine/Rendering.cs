@@ -5,20 +5,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum TextureFormat { RGB24 = 3 }
 
 	public class Renderer : Component
 	{
 		Material m_shared;
 		bool m_ownsMaterial;
-
-		public bool enabled { get; set; } = true;
-
-		public Material sharedMaterial
-		{
-			get { return m_shared; }
-			set { m_shared = value; m_ownsMaterial = false; }
-		}
 
 		public Material material
 		{
@@ -39,7 +31,6 @@ namespace UnityEngine
 
 	public sealed class Shader : Object
 	{
-		public static Shader Find(string _name) { return new Shader { name = _name }; }
 	}
 
 	public class Material : Object
@@ -56,12 +47,10 @@ namespace UnityEngine
 
 		public Shader shader { get; set; }
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return m_values.TryGetValue("_MainTex", out object v) ? v as Texture : null; } set { m_values["_MainTex"] = value; } }
 
 		public void SetColor(string _name, Color _value) { m_values[_name] = _value; }
 		public Color GetColor(string _name) { return m_values.TryGetValue(_name, out object v) && v is Color c ? c : Color.white; }
 		public void SetFloat(string _name, float _value) { m_values[_name] = _value; }
-		public float GetFloat(string _name) { return m_values.TryGetValue(_name, out object v) && v is float f ? f : 0f; }
 	}
 
 	public class Texture : Object
@@ -73,8 +62,6 @@ namespace UnityEngine
 	public sealed class Texture2D : Texture
 	{
 		Color32[] m_pixels;
-
-		public Texture2D(int _width, int _height) : this(_width, _height, TextureFormat.RGBA32, true) { }
 
 		public Texture2D(int _width, int _height, TextureFormat _format, bool _mipChain)
 		{
@@ -90,13 +77,6 @@ namespace UnityEngine
 			height = _height;
 			m_pixels = new Color32[_width * _height];
 			return true;
-		}
-
-		public bool Resize(int _width, int _height) { return Reinitialize(_width, _height); }
-
-		public Color GetPixel(int _x, int _y)
-		{
-			return m_pixels[Mathf.Clamp(_y, 0, height - 1) * width + Mathf.Clamp(_x, 0, width - 1)];
 		}
 
 		public void SetPixel(int _x, int _y, Color _color)

@@ -28,9 +28,6 @@ namespace UnityEngine
 			s_built.Clear();
 		}
 
-		public static Object Load(string _path) { return Load<Object>(_path); }
-		public static Object Load(string _path, Type _type) { return LoadOfType(_path, _type); }
-
 		public static T Load<T>(string _path) where T : Object { return LoadOfType(_path, typeof(T)) as T; }
 
 		static Object LoadOfType(string _path, Type _type)
@@ -96,8 +93,6 @@ namespace UnityEngine
 	{
 		readonly byte[] m_bytes;
 
-		public TextAsset() : this(string.Empty) { }
-		public TextAsset(string _text) { m_bytes = Encoding.UTF8.GetBytes(_text); }
 		internal TextAsset(byte[] _bytes) { m_bytes = _bytes; }
 
 		public byte[] bytes { get { return m_bytes; } }

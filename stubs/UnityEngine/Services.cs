@@ -8,15 +8,10 @@ using System.Linq;
 
 namespace UnityEngine.Analytics
 {
-	public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled, TooManyItems, SizeLimitReached, TooManyRequests, InvalidData, UnsupportedPlatform }
+	public enum AnalyticsResult { Ok }
 
 	public static class Analytics
 	{
-		public static AnalyticsResult CustomEvent(string _customEventName)
-		{
-			return CustomEvent(_customEventName, null);
-		}
-
 		public static AnalyticsResult CustomEvent(string _customEventName, IDictionary<string, object> _eventData)
 		{
 			string data = _eventData == null ? string.Empty : " " + string.Join(", ", _eventData.Select(p => p.Key + "=" + p.Value));
@@ -33,32 +28,18 @@ namespace UnityEngine.Assertions
 
 namespace UnityEngine.Purchasing
 {
-	public enum ProductType { Consumable, NonConsumable, Subscription }
-
 	public class ProductDefinition
 	{
-		public ProductDefinition(string _id, ProductType _type) { id = storeSpecificId = _id; type = _type; }
-
 		public string id { get; private set; }
-		public string storeSpecificId { get; private set; }
-		public ProductType type { get; private set; }
 	}
 
 	public class ProductMetadata
 	{
-		public ProductMetadata(string _priceString) { localizedPriceString = _priceString; }
-
 		public string localizedPriceString { get; private set; }
 	}
 
 	public class Product
 	{
-		public Product(ProductDefinition _definition, ProductMetadata _metadata)
-		{
-			definition = _definition;
-			metadata = _metadata;
-		}
-
 		public ProductDefinition definition { get; private set; }
 		public ProductMetadata metadata { get; private set; }
 	}

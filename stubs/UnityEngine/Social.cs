@@ -12,15 +12,12 @@ namespace UnityEngine.SocialPlatforms
 	public interface ILocalUser
 	{
 		bool authenticated { get; }
-		string userName { get; }
-		string id { get; }
 		void Authenticate(Action<bool> _callback);
 	}
 
 	public interface IAchievement
 	{
 		string id { get; set; }
-		double percentCompleted { get; set; }
 		bool completed { get; }
 	}
 }
@@ -32,8 +29,6 @@ namespace UnityEngine
 		sealed class LocalUser : ILocalUser
 		{
 			public bool authenticated { get; set; }
-			public string userName { get { return authenticated ? "Player" : string.Empty; } }
-			public string id { get { return authenticated ? "local-player" : "0"; } }
 
 			public void Authenticate(Action<bool> _callback)
 			{

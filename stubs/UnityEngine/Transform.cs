@@ -1,12 +1,12 @@
 // Stand-in for Unity's UnityEngine.Transform and RectTransform: the parent/child tree with local
 // position, rotation and scale, and world values derived from them. Every GameObject's transform is
-// a RectTransform; its anchoredPosition is the local position's x and y, and rect is (0, 0, sizeDelta).
+// a RectTransform; its anchoredPosition is the local position's x and y.
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space { World, Self }
+	public enum Space { Self }
 
 	public class Transform : Component, IEnumerable
 	{
@@ -46,12 +46,10 @@ namespace UnityEngine
 			set { localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
 		}
 
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); } }
 
 		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
-		public Vector3 right { get { return rotation * Vector3.right; } }
 
 		public Vector3 TransformPoint(Vector3 _p)
 		{
@@ -69,16 +67,6 @@ namespace UnityEngine
 		static float Div(float _a, float _b) { return _b == 0f ? 0f : _a / _b; }
 
 		public Vector3 TransformDirection(Vector3 _d) { return rotation * _d; }
-		public Vector3 InverseTransformDirection(Vector3 _d) { return Quaternion.Inverse(rotation) * _d; }
-
-		//-------------------------------------------------------------------------------------------
-		// moving
-		public void Translate(Vector3 _translation, Space _relativeTo = Space.Self)
-		{
-			position += _relativeTo == Space.Self ? TransformDirection(_translation) : _translation;
-		}
-
-		public void Translate(float _x, float _y, float _z) { Translate(new Vector3(_x, _y, _z)); }
 
 		public void Rotate(Vector3 _eulers, Space _relativeTo = Space.Self)
 		{
@@ -88,10 +76,6 @@ namespace UnityEngine
 				rotation = Quaternion.Euler(_eulers) * rotation;
 		}
 
-		public void Rotate(float _x, float _y, float _z) { Rotate(new Vector3(_x, _y, _z)); }
-		public void Rotate(Vector3 _axis, float _angle) { localRotation = m_localRotation * Quaternion.AngleAxis(_angle, _axis); }
-
-		public void LookAt(Transform _target) { LookAt(_target.position, Vector3.up); }
 		public void LookAt(Transform _target, Vector3 _worldUp) { LookAt(_target.position, _worldUp); }
 
 		public void LookAt(Vector3 _worldPosition, Vector3 _worldUp)
@@ -101,8 +85,6 @@ namespace UnityEngine
 				rotation = Quaternion.LookRotation(dir, _worldUp);
 		}
 
-		public void LookAt(Vector3 _worldPosition) { LookAt(_worldPosition, Vector3.up); }
-
 		//-------------------------------------------------------------------------------------------
 		// hierarchy
 		public Transform parent
@@ -110,10 +92,6 @@ namespace UnityEngine
 			get { return m_parent; }
 			set { SetParent(value, true); }
 		}
-
-		public Transform root { get { return m_parent == null ? this : m_parent.root; } }
-		public int childCount { get { return m_children.Count; } }
-		public Transform GetChild(int _index) { return m_children[_index]; }
 
 		public void SetParent(Transform _parent) { SetParent(_parent, true); }
 
@@ -142,12 +120,6 @@ namespace UnityEngine
 			PlayerLoop.RefreshHierarchy(m_gameObject);
 		}
 
-		public void DetachChildren()
-		{
-			foreach (Transform child in m_children.ToArray())
-				child.SetParent(null, true);
-		}
-
 		public Transform Find(string _name)
 		{
 			Transform t = this;
@@ -158,19 +130,6 @@ namespace UnityEngine
 					return null;
 			}
 			return t;
-		}
-
-		public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-		public void SetSiblingIndex(int _index)
-		{
-			if (m_parent == null)
-				return;
-			List<Transform> list = m_parent.m_children;
-			list.Remove(this);
-			list.Insert(Mathf.Clamp(_index, 0, list.Count), this);
 		}
 
 		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
@@ -184,15 +143,12 @@ namespace UnityEngine
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-		public Rect rect { get { return new Rect(0f, 0f, sizeDelta.x, sizeDelta.y); } }
 
 		public Vector2 anchoredPosition
 		{
 			get { return localPosition; }
 			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
 		}
-
-		public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
 
 		internal void CopyRect(RectTransform _src)
 		{

@@ -8,8 +8,6 @@ namespace UnityEngine
 	public sealed class CanvasGroup : Behaviour
 	{
 		public float alpha { get; set; } = 1f;
-		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
 	}
 }
 
@@ -21,7 +19,6 @@ namespace UnityEngine.UI
 		Material m_material;
 
 		public Color color { get; set; } = Color.white;
-		public bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 
 		public virtual Material material
@@ -33,22 +30,13 @@ namespace UnityEngine.UI
 
 	public class MaskableGraphic : Graphic
 	{
-		public bool maskable { get; set; } = true;
 	}
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type { Simple, Sliced, Tiled, Filled }
-		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
 		float m_fillAmount = 1f;
 
 		public Sprite sprite { get; set; }
-		public Type type { get; set; }
-		public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-		public bool fillClockwise { get; set; } = true;
-		public int fillOrigin { get; set; }
-		public bool preserveAspect { get; set; }
 		public float fillAmount { get { return m_fillAmount; } set { m_fillAmount = Mathf.Clamp01(value); } }
 
 		public void SetNativeSize()
@@ -84,8 +72,6 @@ namespace UnityEngine.UI
 			set { Set(value, true); }
 		}
 
-		public void SetIsOnWithoutNotify(bool _value) { Set(_value, false); }
-
 		void Set(bool _value, bool _sendCallback)
 		{
 			if (m_isOn == _value)
@@ -109,14 +95,6 @@ namespace UnityEngine.UI
 		public float minValue { get { return m_minValue; } set { if (m_minValue != value) { m_minValue = value; Set(m_value, true); } } }
 		public float maxValue { get { return m_maxValue; } set { if (m_maxValue != value) { m_maxValue = value; Set(m_value, true); } } }
 		public bool wholeNumbers { get { return m_wholeNumbers; } set { if (m_wholeNumbers != value) { m_wholeNumbers = value; Set(m_value, true); } } }
-
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(m_minValue, m_maxValue) ? 0f : Mathf.InverseLerp(m_minValue, m_maxValue, m_value); }
-			set { this.value = Mathf.Lerp(m_minValue, m_maxValue, value); }
-		}
-
-		public void SetValueWithoutNotify(float _input) { Set(_input, false); }
 
 		public void Set(float _input, bool _sendCallback)
 		{
