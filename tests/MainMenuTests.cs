@@ -12,6 +12,8 @@ public class MainMenuTests : GameTest
     public void MainMenuStartsSettingsAndQuits()
     {
         Assert.Equal(Game.STATE_MAIN_MENU, Game.Instance.GameFsm.GetState());
+        // A pinch before any level has started finds the camera too.
+        Run("pinch 10");
         Run("press MainMenuPanel 0", "wait 0.5");
         Assert.Equal(Game.STATE_PLANET_SELECTION, Game.Instance.GameFsm.GetState());
         Run("state MAIN_MENU", "wait 0.5", "press MainMenuPanel 1", "wait 0.5");

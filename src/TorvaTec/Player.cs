@@ -44,6 +44,7 @@ namespace TorvaTec {
             // Multi-touch is turned off on desktop, so a mouse drives a single line.
             Input.multiTouchEnabled = SystemInfo.deviceType != DeviceType.Desktop;
             m_camera = Camera.main;
+            m_gameCamera = m_camera.GetComponent<GameCamera>();
 
             m_playingPanel = GameUI.Instance.PlayingPanel.GetComponent<PlayingPanel>();
             m_statusBar = m_playingPanel.GetComponent<StatusBar>();
