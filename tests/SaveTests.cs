@@ -148,6 +148,14 @@ public class SaveTests : GameTest
     [Fact]
     public void BackupIsKeptWhenItHoldsMoreStarsAndSettingsRestoresIt()
     {
+        // A won level writes the backup, and a restore brings it back after the coins cheat.
+        Run("set Game.Planet 2", "state PLAYING", "wait 0.2", "key W", "wait 0.3");
+        int won = (int)Data.SoftCurrency;
+        Assert.True(File.Exists(Path.Combine(DataPath, SaveGameManager.BACKUP_SAVE_GAME_FILE)));
+        Run("state SETTINGS", "wait 0.3", "call SettingsPanel.CheatCurrency", "call SettingsPanel.OnRestoreSaveGame", "call YesNoRequesterPanel.OnYes", "wait 0.3");
+        Assert.Equal(won, (int)Data.SoftCurrency);
+        Assert.Equal(0, (int)Data.LevelDifficulty[2]);
+
         void Backup(int _stars, int _currency)
         {
             Data.NumStarsEarned = _stars;

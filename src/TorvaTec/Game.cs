@@ -440,6 +440,7 @@ namespace TorvaTec
 
 			GameUI.Instance.WinPanel.GetComponent<WinPanel>().RewardedCoins = coins;
 			SaveGameManager.Instance.Save(data);
+			SaveGameManager.Instance.SaveBackup(data);
 		}
 
 		private void RecordLoss()
