@@ -109,6 +109,10 @@ public class LevelEditorTests : GameTest
         Run("set LevelEditor.ValueSlider.value 7");
         Assert.Equal(7, m_playfield.CityList[0].Container.VirusCount);
         Assert.Equal("7/50", m_editor.ValueSliderText.text);
+        // A neutral city keeps its units when it is selected.
+        Place("Player0", 1320, 540);
+        Run("tap 1320 540");
+        Assert.Equal(m_playfield.CityList[1].Data.Space, m_playfield.CityList[1].Container.VirusCount);
 
         Place("Barrier", 960, 540);
         Barrier barrier = m_playfield.BarrierList[0];

@@ -658,8 +658,8 @@ namespace TorvaTec.UI
                     // Set with false does not raise onValueChanged. The value is pushed to the
                     // node explicitly on the next line.
                     ValueSlider.Set(virusCount, false);
+                    OnSliderValueChange("SliderVirusCount");
                 }
-                OnSliderValueChange("SliderVirusCount");
                 UpdateBaseData();
             }
             m_currentNode.Select(true, Game.PickSelectionColor);
