@@ -177,6 +177,10 @@ public class LevelPlayTests : GameTest
         Assert.Equal(_won ? 2 : 0, (int) data.NumStarsEarned);
         Assert.Equal(_won, data.LevelDifficulty.ContainsKey(2) && data.LevelDifficulty[2] == 1);
         Assert.Equal(_won, data.BestTimes.ContainsKey(2) && data.BestTimes[2] > 5.0 && data.BestTimes[2] < 5.2);
+
+        // The next run loads the best time with the rest.
+        Start();
+        Assert.Equal(_won, Game.Instance.Player.PersistentData.BestTimes.ContainsKey(2));
     }
 
     [Fact]

@@ -129,8 +129,9 @@ public class SaveTests : GameTest
     }
 
     [Theory]
-    [InlineData(8, true, 3, true, 321)]     // the best copy is invalid: the backup, not the valid copy with fewer stars
-    [InlineData(8, true, 3, false, 200)]    // no backup either: a new game
+    [InlineData(8, true, 3, true, 3)]       // the best copy is invalid: the valid copy with fewer stars
+    [InlineData(8, true, -1, true, 321)]    // no valid copy: the backup
+    [InlineData(8, true, -1, false, 200)]   // no backup either: a new game
     [InlineData(0, false, -1, true, 321)]   // a copy without stars while a backup exists: the backup
     [InlineData(0, false, -1, false, 2)]
     public void LoadFallsBackToTheBackupOrANewGame(int _prefs, bool _invalid, int _file, bool _backup, int _currency)
@@ -173,6 +174,11 @@ public class SaveTests : GameTest
         Run("state SETTINGS", "wait 0.3", "call SettingsPanel.OnRestoreSaveGame", "call YesNoRequesterPanel.OnYes", "wait 0.3");
         Assert.Equal(3, (int)Data.SoftCurrency);
         Assert.Equal(10, (int)Data.NumStarsEarned);
+
+        // A won level with fewer stars keeps the backup, though the level's save was still busy.
+        Data.NumStarsEarned = 0;
+        Run("state PLAYING", "wait 0.2", "key W", "wait 0.3");
+        Assert.Equal(3, Currency(Copy(SaveGameManager.BACKUP_SAVE_GAME_FILE, "file")));
     }
 
     /// <summary>
@@ -285,6 +291,14 @@ public class SaveTests : GameTest
         // Only the cloud copy is left for the next run.
         ES2.Delete(SaveGameManager.SAVE_GAME_FILE, Prefs);
         ES2.Delete(SaveGameManager.SAVE_GAME_FILE, Local);
+        Start(RuntimePlatform.IPhonePlayer);
+        Assert.Equal(250, (int)Data.SoftCurrency);
+
+        // Two copies of the backup are a conflict, which leaves the save's own data alone.
+        ES2.Delete(SaveGameManager.SAVE_GAME_FILE, Prefs);
+        ES2.Delete(SaveGameManager.SAVE_GAME_FILE, Local);
+        PutCloud(SaveGameManager.BACKUP_SAVE_GAME_FILE, Tagged(9, 321), true);
+        File.WriteAllBytes(CloudPath(SaveGameManager.BACKUP_SAVE_GAME_FILE, true) + "2", Tagged(9, 321));
         Start(RuntimePlatform.IPhonePlayer);
         Assert.Equal(250, (int)Data.SoftCurrency);
     }

@@ -6,7 +6,7 @@ namespace TorvaTec
 {
 	/// <summary>
 	/// Caches fetched saves by name. Names with more than one copy are moved to m_savesConflicts,
-	/// and a load settles them by keeping the newest copy.
+	/// and a load of such a name settles it by keeping the newest copy.
 	/// </summary>
 	public class GameCenterSavedGame : MonoBehaviour, ISavedGames {
 
@@ -40,6 +40,7 @@ namespace TorvaTec
             ISN_GameSaves.ActionGameSaved += ActionGameSaveResult;
             Debug.Log("Saving started");
             SavingInProgress = true;
+            m_saveWaitTimeOut = SAVE_TIMEOUT;
             m_gameDataSaved = _savedDataCallback;
 			m_fileName = _fileName;
 			ISN_GameSaves.Instance.SaveGame (_data, _fileName);
@@ -64,36 +65,35 @@ namespace TorvaTec
 
 		public void LoadGame(string _name,Action<string,byte[]> _loadDataCallback,Action _loadDataFailedCallback){
 
-            // Stored first so that every early exit below can report failure through it.
-            m_gameDataLoadFailed = _loadDataFailedCallback;
-
+            // The early exits report to this call's own callback, so a pending load keeps its
+            // callbacks.
             if (!Game.Instance.ConnectedToCloud)
             {
                 Debug.Log("SaveGame: Not connected to cloud!!");
-                m_gameDataLoadFailed();
+                _loadDataFailedCallback();
                 return;
             }
 
             if (LoadingInProgress)
             {
                 Debug.Log("Loading  in progress - cannot load again!");
-                m_gameDataLoadFailed();
+                _loadDataFailedCallback();
                 return;
             }
 
             LoadingInProgress = true;
             m_gameDataLoaded =  _loadDataCallback;
+            m_gameDataLoadFailed = _loadDataFailedCallback;
             m_fileName = _name;
 
-            List<GK_SavedGame> conflict = GetCurrentConflict();
+            List<GK_SavedGame> conflict = GetCurrentConflict(_name);
 
             GK_SavedGame game;
 
-            // While any conflict exists, the newest copy across all conflicts is loaded, whatever
-            // _name asks for.
+            // While _name is in conflict, the newest of its copies is loaded.
             if (conflict != null)
             {
-                game = GetNewestSaveGame();
+                game = GetNewestSaveGame(conflict);
             }
             else
             {
@@ -165,9 +165,10 @@ namespace TorvaTec
             {
                 return;
             }
-            // The handler only unsubscribes, so the cache keeps the name until the next fetch.
+            // The name leaves the cache at once; the handler only unsubscribes.
             ISN_GameSaves.ActionSaveRemoved += SaveGameWasRemoved;
             ISN_GameSaves.Instance.DeleteSavedGame(_name);
+            m_gameSaves.Remove(_name);
         }
 		
 		public int NumSavedGamesAvailable()
@@ -251,31 +252,24 @@ namespace TorvaTec
             }
         }
 
-        List<GK_SavedGame> GetCurrentConflict()
+        List<GK_SavedGame> GetCurrentConflict(string _name)
         {
-            // Returns any one conflict list, in dictionary order, or null when there are none.
-            foreach (List<GK_SavedGame> list in m_savesConflicts.Values)
-            {
-                return list;
-            }
-            return null;
+            // Returns the conflict list of _name, or null when it has none.
+            return m_savesConflicts.ContainsKey(_name) ? m_savesConflicts[_name] : null;
         }
 
-        GK_SavedGame GetNewestSaveGame()
+        GK_SavedGame GetNewestSaveGame(List<GK_SavedGame> _conflict)
         {
             DateTime time = DateTime.MinValue;
             GK_SavedGame newestGameSave = null;
 
-            foreach (List<GK_SavedGame> saveGames in m_savesConflicts.Values)
+            foreach(GK_SavedGame game in _conflict)
             {
-                foreach(GK_SavedGame game in saveGames)
+                // The strict comparison keeps the first copy seen when dates tie.
+                if (game.ModificationDate > time)
                 {
-                    // The strict comparison keeps the first copy seen when dates tie.
-                    if (game.ModificationDate > time)
-                    {
-                        time = game.ModificationDate;
-                        newestGameSave = game;
-                    }
+                    time = game.ModificationDate;
+                    newestGameSave = game;
                 }
             }
             return newestGameSave;
@@ -293,7 +287,7 @@ namespace TorvaTec
                 return;
 			}
 
-            List<GK_SavedGame> conflict = GetCurrentConflict();
+            List<GK_SavedGame> conflict = GetCurrentConflict(_result.SavedGame.Name);
 
             if (conflict != null)
             {

@@ -16,7 +16,8 @@ namespace TorvaTec
 	public class GooglePlaySavedGame : MonoBehaviour, ISavedGames
 	{
 		/// <summary>
-		/// Seconds a rejected save waits before Update forces the in-progress flag clear.
+		/// Seconds a save may stay in progress, counted again by a rejected save, before Update
+		/// forces the in-progress flag clear.
 		/// </summary>
 		public const float	SAVE_TIMEOUT	= 30.0f;
 
@@ -47,22 +48,21 @@ namespace TorvaTec
 		/// </summary>
 		public void LoadGame(string _filename, System.Action<string, byte[]> _loadDataCallback, System.Action _loadGameDataFailed)
 		{
-			// Callbacks are stored before any check, so even a rejected call replaces the ones an
-			// earlier pending load will report to.
-			m_gameDataLoaded = _loadDataCallback;
-			m_gameDataLoadFailed = _loadGameDataFailed;
+			// A rejected call reports to its own callback, so a pending load keeps its callbacks.
 			if (!Social.localUser.authenticated)
 			{
-				m_gameDataLoadFailed();
+				_loadGameDataFailed();
 				return;
 			}
 			if (LoadingInProgress)
 			{
 				if (Debug.isDebugBuild)
 					Debug.Log("Loading  in progress - cannot load again!");
-				m_gameDataLoadFailed();
+				_loadGameDataFailed();
 				return;	
 			}
+			m_gameDataLoaded = _loadDataCallback;
+			m_gameDataLoadFailed = _loadGameDataFailed;
 			LoadingInProgress = true;
 			m_fileName = _filename;
 			ISavedGameClient savedGames = PlayGamesPlatform.Instance.SavedGame;
@@ -147,10 +147,9 @@ namespace TorvaTec
 		/// </summary>
 		public void SaveGame(string _filename, System.Action<bool> _savedDataCallback, byte[] _data, float _playTime)
 		{
-			m_gameDataSaved = _savedDataCallback;
 			if (!Social.localUser.authenticated)
 			{
-				m_gameDataSaved(false);
+				_savedDataCallback(false);
 				return;
 			}
 			if (SavingInProgress)
@@ -162,10 +161,12 @@ namespace TorvaTec
 
 				if (Debug.isDebugBuild)
 					Debug.Log("Save still in progress - cannot save again!");
-				m_gameDataSaved(false);
+				_savedDataCallback(false);
 				return;		
 			}
+			m_gameDataSaved = _savedDataCallback;
 			SavingInProgress = true;
+			m_saveWaitTimeOut = SAVE_TIMEOUT;
 			// An open snapshot of the same file from an earlier load or save is reused. Otherwise
 			// the file is opened, and the data and playtime wait in fields until the open callback.
 			if (m_saveGame == null || !m_saveGame.IsOpen || m_saveGame.Filename != _filename)
@@ -255,8 +256,9 @@ namespace TorvaTec
 		{
 			if (_status == SavedGameRequestStatus.Success)
 			{
-				// Found it - delete it
+				// Found it - delete it, and from the fetched list too
 				PlayGamesPlatform.Instance.SavedGame.Delete(_saveGame);
+				m_savedGameList.RemoveAll(metaData => metaData.Filename == _saveGame.Filename);
 			}
 			else
 			{
@@ -294,7 +296,6 @@ namespace TorvaTec
 		/// </summary>
 		void LoadGameFromCloud(ISavedGameMetadata _saveGame)
 		{
-			LoadingInProgress = false;
 			ISavedGameClient savedGames = PlayGamesPlatform.Instance.SavedGame;
 			savedGames.ReadBinaryData(_saveGame, OnLoadGameDone);
 		}

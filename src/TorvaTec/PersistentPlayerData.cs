@@ -186,7 +186,7 @@ namespace TorvaTec
 				if (GachaDraws[_type] <= 0)
 					throw new ApplicationException("Player does not own this gacha type anymore!");
 
-				GachaDraws[_type]--;
+				GachaDraws[_type] -= _num;
 
 				if (GachaDraws[_type] <= 0)
 					GachaDraws.Remove(_type);
@@ -318,7 +318,6 @@ namespace TorvaTec
 		{
 			InvalidCount = 0;
 
-			// QuestCompletion is not cleared here, unlike the other collections.
 			BestTimes.Clear();
 			Gears.Clear();
 			GachaDraws.Clear();
@@ -327,6 +326,7 @@ namespace TorvaTec
 			DialogsTriggered.Clear();
 			Achievements.Clear();
 			LevelsPlayed.Clear();
+			QuestCompletion.Clear();
 
 			try
 			{
@@ -419,6 +419,7 @@ namespace TorvaTec
 			// The obscured values are copied into plain collections so the validators and the
 			// writer work on ordinary ints and strings. Validation trims these copies and never
 			// the live data.
+			var hBestTimes = new Dictionary<int, double>();
 			var hGears = new Dictionary<int, int>();
 			var hDifficulty = new Dictionary<int, int>();
 			var hGearsRewarded = new List<int>();
@@ -426,6 +427,9 @@ namespace TorvaTec
 			var hAchievements = new HashSet<string>();
 			var hLevelsPlayed = new HashSet<int>();
 			var hQuestCompletion = new Dictionary<string, int>();
+
+			foreach (var i in BestTimes)
+				hBestTimes.Add(i.Key, i.Value);
 
 			foreach (var i in Gears)
 				hGears.Add(i.Key, i.Value);
@@ -450,6 +454,7 @@ namespace TorvaTec
 
 			try
 			{
+				_writer.Write(ValidateBestTimes(hBestTimes), "BestTimes");
 				_writer.Write(ValidateGears(hGears), "Gears");
 				_writer.Write(ValidateLevelDifficulty(hDifficulty), "LevelDifficulty");
 				_writer.Write(ValidateGearsRewarded(hGearsRewarded), "GearsRewarded");
@@ -502,11 +507,13 @@ namespace TorvaTec
 			DialogsTriggered.Clear();
 			Achievements.Clear();
 			LevelsPlayed.Clear();
+			QuestCompletion.Clear();
 
 			try
 			{
 				// A missing tag gives an empty collection or a default value instead of failing,
 				// so older files with fewer tags still load.
+				var hBestTimes = _reader.TagExists("BestTimes") ? ValidateBestTimes(_reader.ReadDictionary<int, double>("BestTimes")) : new Dictionary<int, double>();
 				var hGears = _reader.TagExists("Gears") ? ValidateGears(_reader.ReadDictionary<int, int>("Gears")) : new Dictionary<int, int>();
 				var hDifficulty = _reader.TagExists("LevelDifficulty") ? ValidateLevelDifficulty(_reader.ReadDictionary<int, int>("LevelDifficulty")) : new Dictionary<int, int>();
 				var hGearsRewarded = _reader.TagExists("GearsRewarded") ? ValidateGearsRewarded(_reader.ReadList<int>("GearsRewarded")) : new List<int>();
@@ -536,6 +543,9 @@ namespace TorvaTec
 				// Like IntroWatched, a missing BestQuality tag means true. The other flags default
 				// to false.
 				BestQuality = !_reader.TagExists("BestQuality") || _reader.Read<bool>("BestQuality");
+
+				foreach (var i in hBestTimes)
+					BestTimes.Add(i.Key, i.Value);
 
 				foreach (var i in hGears)
 					Gears.Add(i.Key, i.Value);

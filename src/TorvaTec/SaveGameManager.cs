@@ -70,6 +70,7 @@ public class SaveGameManager : MonoBehaviour
 	private			bool						m_loadingDone							= false;
 	private			bool						m_loadingBackup							= false;
 	private			bool						m_savingDone							= false;
+	private			bool						m_backupPending							= false;	// true if a backup waits for the idle state
 	
 	private			Action<PersistentPlayerData>m_loadingFinished						= null;
 
@@ -162,12 +163,13 @@ public class SaveGameManager : MonoBehaviour
 
 	private bool LoadWithTags(PersistentPlayerData _playerData, ES2Settings _settings, string _fileName, byte[] _data)
 	{
+		ES2Reader reader		= null;
 		try
 		{
 			if (_data == null && !ES2.Exists(_fileName, _settings))
 				return false;
 
-			ES2Reader reader	= _data != null ? ES2Reader.Create(_data, _settings) : ES2Reader.Create(_fileName, _settings);
+			reader				= _data != null ? ES2Reader.Create(_data, _settings) : ES2Reader.Create(_fileName, _settings);
 			// Ticks are 100 ns each, so dividing by 10000 gives milliseconds; for example, 20000
 			// ticks gives 2.
 			TimeStamp			= DateTime.UtcNow.Ticks/10000L;
@@ -200,6 +202,8 @@ public class SaveGameManager : MonoBehaviour
 		}
 		catch (Exception e)
 		{
+			if (reader != null)
+				reader.Dispose();
 			ShowMessage(e.Message);
 		}
 
@@ -208,6 +212,7 @@ public class SaveGameManager : MonoBehaviour
 
 	private bool LoadWithoutTags(PersistentPlayerData _playerData, byte[] _data)
 	{
+		ES2Reader reader		= null;
 		try
 		{
 			if (_data == null && !ES2.Exists(OLD_SAVE_GAME_FILE, m_oldfileSettings))
@@ -216,7 +221,7 @@ public class SaveGameManager : MonoBehaviour
 			// Set before reading, so it stays true even if parsing fails afterwards.
 			m_oldSavedGame		= true;
 
-			ES2Reader reader	= _data != null ? ES2Reader.Create(_data, m_oldmemSettings) : ES2Reader.Create(OLD_SAVE_GAME_FILE, m_oldfileSettings);
+			reader				= _data != null ? ES2Reader.Create(_data, m_oldmemSettings) : ES2Reader.Create(OLD_SAVE_GAME_FILE, m_oldfileSettings);
 			// Untagged format: fields are read strictly in sequence, so Version must come before
 			// TimeStamp and then the player data.
 			Version				= reader.Read<int>();
@@ -235,6 +240,8 @@ public class SaveGameManager : MonoBehaviour
 		}
 		catch (Exception e)
 		{
+			if (reader != null)
+				reader.Dispose();
 			ShowMessage(e.Message);
 		}
 		
@@ -279,11 +286,13 @@ public class SaveGameManager : MonoBehaviour
 
 	public byte[] GetSaveFileData()
 	{
-		if (!ES2.Exists(SAVE_GAME_FILE))
+		if (!ES2.Exists(SAVE_GAME_FILE, m_prefSettings))
 			return null;
 
 		ES2Reader reader	= ES2Reader.Create(SAVE_GAME_FILE, m_prefSettings);
-		return reader.stream.ReadAllBytes();
+		byte[] data			= reader.stream.ReadAllBytes();
+		reader.Dispose();
+		return data;
 	}
 
 	public bool StartNewSaveGame()
@@ -485,6 +494,13 @@ public class SaveGameManager : MonoBehaviour
 	{
 		switch (_event)
 		{
+			case FSM.ON_ENTER:
+				if (m_backupPending)
+				{
+					m_backupPending		= false;
+					LoadBackup(SaveBackupAll);
+				}
+				break;
 		}
 	}
 	
@@ -676,9 +692,11 @@ public class SaveGameManager : MonoBehaviour
 			return;
 		
 		m_newBackupData				= _newData;
-		// If the machine is busy, LoadBackup invokes SaveBackupAll with null at once, so the
-		// backup is written without the star comparison.
-		LoadBackup(SaveBackupAll);
+		// A busy machine keeps the backup pending until it is idle again, so the backup is
+		// still compared with the stored one before it is written.
+		m_backupPending				= Fsm.GetState() != STATE_IDLE;
+		if (!m_backupPending)
+			LoadBackup(SaveBackupAll);
 	}
 	
 	private void SaveBackupAll(PersistentPlayerData _backupData)
@@ -693,6 +711,9 @@ public class SaveGameManager : MonoBehaviour
 		}
 
 		GachaManager.Instance.RandomizeCryptoKeys();
+		// A writer still waiting for an earlier cloud backup has already handed on its bytes.
+		if (m_es2BackupWriter != null)
+			m_es2BackupWriter.Dispose();
 		// 1. save backup as a file
 		if (!SaveWithTags(m_newBackupData, BACKUP_SAVE_GAME_FILE, m_prefSettings, ref m_es2BackupWriter))
 		{
@@ -874,7 +895,7 @@ public class SaveGameManager : MonoBehaviour
 		int maxValue		= int.MinValue;
 		foreach (var data in m_loadDecisionList)
 		{
-			if (!data.LoadOk)
+			if (!data.LoadOk || data.Data.InvalidCount != 0)
 				continue;
 
 			if (data.Data.NumStarsEarned > maxValue)
@@ -889,10 +910,9 @@ public class SaveGameManager : MonoBehaviour
 			if (!data.LoadOk)
 				continue;
 			
-			// Only the highest star count is considered; if every entry holding that count has a
-			// non-zero InvalidCount, the result is null even when a lower-count entry is valid.
-			// For example, cloud 40 stars invalid and file 35 stars valid gives null. Ties go to
-			// list order: cloud, then prefs, then file.
+			// Only the highest star count among the valid entries is considered. For example, cloud
+			// 40 stars invalid and file 35 stars valid gives the file. Ties go to list order:
+			// cloud, then prefs, then file.
 			if (maxValue != data.Data.NumStarsEarned || data.Data.InvalidCount != 0)
 				continue;
 

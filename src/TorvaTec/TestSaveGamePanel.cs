@@ -33,6 +33,7 @@ namespace TorvaTec
 		private const int BUTTON_CRR_FILE = 13;
 
 		private CanvasGroup m_canvasGroup;
+		private Tween m_tapDelay;
 
 		public void Show(Vector3 _position)
 		{
@@ -122,9 +123,15 @@ namespace TorvaTec
 		{
 			// The tap handler is attached only after 0.25 s of unscaled time, so taps during the
 			// fade-in do not close the panel.
-			DOVirtual.DelayedCall(0.25f, delegate {
+			m_tapDelay = DOVirtual.DelayedCall(0.25f, delegate {
 				HedgehogTeam.EasyTouch.EasyTouch.On_SimpleTap += OnSimpleTap;
 			}, true);
+		}
+
+		void OnDisable()
+		{
+			m_tapDelay.Kill();
+			HedgehogTeam.EasyTouch.EasyTouch.On_SimpleTap -= OnSimpleTap;
 		}
 
 		void OnSimpleTap(HedgehogTeam.EasyTouch.Gesture _gesture)
