@@ -136,6 +136,16 @@ public class ScreenTests : GameTest
         Assert.Equal(Game.STATE_PLANET_SELECTION, State);
     }
 
+    [Fact]
+    public void WinAndLoseScreensOpenWithoutPlanetData()
+    {
+        // Outside a level there is no planet data; each panel still sets up what it can.
+        GameUI.Instance.LosePanel.SetActive(true);
+        GameUI.Instance.WinPanel.SetActive(true);
+        Assert.Equal("150", Get<LosePanel>().RecoverGearPrice.text);
+        Assert.Equal("0", Get<WinPanel>().GearCounters[0].text);
+    }
+
     [Theory]
     [InlineData(149, false)]
     [InlineData(150, true)]

@@ -57,8 +57,6 @@ namespace TorvaTec.UI
 
         private void OnEnable()
         {
-            TrackLevelLost();
-
             EasyTouch.On_LongTapStart += OnLongTapStart;
 
             var pointsForTransmission =
@@ -86,6 +84,7 @@ namespace TorvaTec.UI
             if (planetData == null)
                 return;
 
+            TrackLevelLost();
             SetPlanetName();
 
             var difficultyAchievedPreviously = 0;

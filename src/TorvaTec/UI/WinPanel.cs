@@ -193,8 +193,6 @@ namespace TorvaTec.UI
 
         private void OnEnable()
         {
-            TrackLevelWon();
-
             // A reopened panel must not show or double the previous level's rewards.
             m_rewardedShowGears.Clear();
             m_rewardedGears.Clear();
@@ -231,6 +229,7 @@ namespace TorvaTec.UI
             if (planetData == null)
                 return;
 
+            TrackLevelWon();
             SetPlanetName();
 
             var difficultyAchievedPreviously = 0;
