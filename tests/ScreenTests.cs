@@ -83,6 +83,18 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
+    public void WinScreenShowsTheFirstThreeOfMoreDistinctGears()
+    {
+        Data.AddGachaDraws(7, 8);
+        PlayLevel("W");
+        UnityEngine.Random.InitState(24);
+        Run("wait 9");
+        var win = Get<WinPanel>();
+        Assert.All(win.RewardGearObjects, _slot => Assert.True(_slot.activeSelf));
+        Assert.True(win.GetComponentInChildren<BottomNavigation>().ActiveButtons[0].gameObject.activeSelf);
+    }
+
+    [Fact]
     public void WinScreenDoublesGearThenCoinsOnASuccessfulAd()
     {
         Advertisement.Ready = true;

@@ -481,13 +481,15 @@ namespace TorvaTec.UI
             var index = 0;
             foreach (var entry in m_rewardedShowGears)
             {
-                // Slot order follows dictionary enumeration, and the number of distinct gears must
-                // fit the slot arrays.
+                // Slot order follows dictionary enumeration. Distinct gears beyond the slots are
+                // given but not shown, as in the reward panel.
+                if (index >= RewardGearObjects.Length)
+                    break;
                 SetRewardGear(entry.Key, entry.Value, index);
                 index++;
             }
 
-            PositionDoubleRewardButton(m_rewardedShowGears.Count);
+            PositionDoubleRewardButton(index);
             ButtonsReady();
 
             Root.GetComponent<CanvasGroup>().DOFade(1, 0.5f);
