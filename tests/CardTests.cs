@@ -254,6 +254,14 @@ public class CardTests : GameTest
         Assert.False(Hand.PlayCardHandlerList[1].gameObject.activeSelf);
         Assert.Null(Hand.PlayCardHandlerList[1].CardData);
         Assert.True(Hand.PlayCardHandlerList[2].gameObject.activeSelf);
+
+        // Two cards played within one use animation each empty their own slot.
+        Player.Data.ResetCoolDown();
+        DragHand(0, At(Own));
+        Player.Data.ResetCoolDown();
+        DragHand(2, At(Own));
+        Run("wait 1.5");
+        Assert.All(Hand.PlayCardHandlerList, _h => Assert.False(_h.gameObject.activeSelf));
     }
 
     [Fact]

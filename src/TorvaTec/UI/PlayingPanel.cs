@@ -32,8 +32,6 @@ namespace TorvaTec.UI
         public GameObject CardsList;
         public DragHandler[] AiCards;
 
-        private PlayCardHandler m_usedCardHandler;
-        private CardData m_nextCard;
         private int m_numCards;
 
         public void TogglePause()
@@ -103,11 +101,9 @@ namespace TorvaTec.UI
         public void UpdateCardList(PlayCardHandler _cardHandler, CardData _nextCard, int _numCards, int _numGearCards)
         {
             UpdateGearCardCount(_numCards, _numGearCards);
-            m_usedCardHandler = _cardHandler;
-            // The next card fills the same slot when the use animation ends. Only one pending
-            // replacement is tracked, so a second call before then overwrites it.
-            m_usedCardHandler.GetComponent<DragHandler>().PlayUseAnimation(OnSpawnNewCard);
-            m_nextCard = _nextCard;
+            // The next card fills the same slot when the use animation ends. Each call keeps its
+            // own slot and card, so a second card played before then refills its own slot.
+            _cardHandler.GetComponent<DragHandler>().PlayUseAnimation(() => OnSpawnNewCard(_cardHandler, _nextCard));
 
             UpdateCoolDownOverlays();
         }
@@ -234,18 +230,18 @@ namespace TorvaTec.UI
             CardsList.SetActive(test && testWithBooster);
         }
 
-        private void OnSpawnNewCard()
+        private void OnSpawnNewCard(PlayCardHandler _cardHandler, CardData _nextCard)
         {
-            m_usedCardHandler.SetNextCard(m_nextCard, true);
+            _cardHandler.SetNextCard(_nextCard, true);
 
             // No card is left to draw, so the slot stays empty.
-            if (m_nextCard == null)
+            if (_nextCard == null)
             {
-                m_usedCardHandler.gameObject.SetActive(false);
+                _cardHandler.gameObject.SetActive(false);
                 return;
             }
 
-            m_usedCardHandler.GetComponent<DragHandler>().Appear(0);
+            _cardHandler.GetComponent<DragHandler>().Appear(0);
 
             UpdateCoolDownOverlays();
         }
