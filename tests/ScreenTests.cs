@@ -71,6 +71,9 @@ public class ScreenTests : GameTest
             Assert.Equal(gear.Name, tooltip.HeaderName.text);
         }
         Assert.True(tooltip.gameObject.activeSelf);
+        // Shown again while a tap outside fades it out, it stays shown.
+        Run("wait 0.3", "tap 5 5", "longtap 100 100 reward_gear0/Icon", "wait 0.5");
+        Assert.True(tooltip.gameObject.activeSelf);
         tooltip.Cards[1].GetComponent<Toggle>().isOn = true;
         GearData shown = GachaManager.Instance.GearPool.Values.First(_g => _g.Name == tooltip.HeaderName.text);
         CardData second = GachaManager.Instance.CardPool[shown.CardCounts.Keys.ElementAt(1)];

@@ -83,7 +83,9 @@ namespace TorvaTec
 
             gameObject.SetActive( true );
 
-            // Alpha is reset before fading, so every Show fades in from invisible.
+            // A fade still running, such as a pending hide, is stopped and alpha is reset before
+            // fading, so every Show fades in from invisible and stays shown.
+            m_canvasGroup.DOKill();
             m_canvasGroup.alpha = 0.0f;
             m_canvasGroup.DOFade( 1.0f, 0.25f );
 
