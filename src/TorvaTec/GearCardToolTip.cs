@@ -28,6 +28,7 @@ namespace TorvaTec
         public float YOffset = 50.0f;
 
         private CanvasGroup m_canvasGroup = null;
+        private Tween m_subscribeTween = null;
 
         readonly private List<CardData> m_cardDataList = new List<CardData>();
 
@@ -134,7 +135,7 @@ namespace TorvaTec
         private void OnEnable()
         {
             // For the first 0.25 s after enabling, taps are not handled.
-            DOVirtual.DelayedCall( 0.25f, () => 
+            m_subscribeTween = DOVirtual.DelayedCall( 0.25f, () => 
             {
                 // Register the delegate to the input methods
                 EasyTouch.On_SimpleTap += OnSimpleTap;
@@ -146,7 +147,9 @@ namespace TorvaTec
         /// </summary>   
         private void OnDisable()
         {
-            // Never forget to remove event to avoid errors 
+            // Never forget to remove event to avoid errors. A subscription still waiting for its
+            // delay is dropped too.
+            m_subscribeTween.Kill();
             EasyTouch.On_SimpleTap -= OnSimpleTap;
         }
 
