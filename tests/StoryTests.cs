@@ -104,6 +104,16 @@ public class StoryTests : GameTest
     }
 
     [Fact]
+    public void CommanderTakingASideReplacesTheOneShownThere()
+    {
+        AddDialog(90, 3, "<Hold.", "<Go.");
+        StoryManager.Instance.DialogPool[90].DialogLines[1].Commander1 = 2;
+        Run("set Game.Planet 3", "state PLAYING", "wait 2.5", "tap 960 540", "wait 1");
+        Assert.False(OnStage(Panel.Commanders[0]));
+        Assert.True(OnStage(Panel.Commanders[2]) && OnStage(Panel.Commanders[1]));
+    }
+
+    [Fact]
     public void EmptyDialogIsRecordedAndTheNextOnePlays()
     {
         // DialogPanel.Init never calls back for an empty dialog; it must not hold the planet's next one.

@@ -248,6 +248,14 @@ namespace TorvaTec.UI
         /// </summary>
         private void ShowCommander(GameObject _commander, bool _left, bool _speaking, Action _callback)
         {
+            // A different commander taking this side replaces the one shown there, unless that
+            // one has just moved to the other side.
+            var previous = _left ? m_commanderLeft : m_commanderRight;
+            if (previous != null && previous != _commander && previous != (_left ? m_commanderRight : m_commanderLeft))
+            {
+                previous.SetActive(false);
+            }
+
             if (_left)
             {
                 m_commanderLeft = _commander;
