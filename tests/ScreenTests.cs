@@ -250,8 +250,10 @@ public class ScreenTests : GameTest
         Assert.True(Data.LeftHanded);
         Assert.Equal(SettingsPanel.MOBILE_FRAMERATE_BATTERY_SAVE, Application.targetFrameRate);
         bool bestQuality = !Data.BestQuality;
-        Run("set SettingsPanel.BestQualityToggle.isOn " + bestQuality);
+        Run("set SettingsPanel.PowerSaveToggle.isOn false", "set SettingsPanel.BestQualityToggle.isOn " + bestQuality);
         Assert.Equal(bestQuality, (bool) Data.BestQuality);
+        Assert.Equal(SettingsPanel.MOBILE_FRAMERATE_NOBATTERY_SAVE, Application.targetFrameRate);
+        Assert.Equal(bestQuality ? SettingsPanel.MOBILE_ANTIALIASING_HIGH_QUALITY : SettingsPanel.MOBILE_ANTIALIASING_LOW_QUALITY, QualitySettings.antiAliasing);
 
         Run("call SettingsPanel.CheatCurrency", "call SettingsPanel.CheatStars", "call SettingsPanel.CheatGear");
         Assert.Equal("250", settings.CurrencyLabel.text);

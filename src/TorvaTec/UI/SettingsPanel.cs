@@ -140,7 +140,9 @@ namespace TorvaTec.UI
         {
             MasterAudio.PlaySoundAndForget("ui_button", 1, null, 0.0f);
             Game.Instance.Player.PersistentData.BestQuality = BestQualityToggle.isOn;
-            Application.targetFrameRate = MOBILE_FRAMERATE_BATTERY_SAVE;
+            QualitySettings.antiAliasing = BestQualityToggle.isOn
+                ? MOBILE_ANTIALIASING_HIGH_QUALITY
+                : MOBILE_ANTIALIASING_LOW_QUALITY;
         }
 
         /// <summary>
