@@ -209,7 +209,7 @@ public class ScreenTests : GameTest
 
     [Theory]
     [InlineData(10, 10)]
-    [InlineData(11, 10)]
+    [InlineData(11, 11)]
     public void ShopDrawsHalfAsOftenForTwoCopiesAboveTheBigPanelsSize(int _draws, int _copies)
     {
         int gears = GearTotal(Data);

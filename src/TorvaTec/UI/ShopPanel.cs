@@ -203,15 +203,17 @@ namespace TorvaTec.UI
                 int multiplyReward = 1;
                 int amount = (int) pair.Value;
                 // Above the big panel's capacity, half as many draws are made and each counts
-                // twice. For example, 20 pending draws become 10 draws of 2 copies each.
+                // twice. For example, 20 pending draws become 10 draws of 2 copies each, and 21
+                // become 11 draws whose last counts once.
                 if (pair.Value > m_showGearRewardBig.PanelSize)
                 {
-                    amount = (int) pair.Value / 2;
+                    amount = ((int) pair.Value + 1) / 2;
                     multiplyReward = 2;
                 }
 
                 for (var i = 0; i < amount; i++)
                 {
+                    int copies = Mathf.Min(multiplyReward, (int) pair.Value - i * multiplyReward);
                     // Keys below 6 draw with the soft-currency value; other keys draw at that
                     // rarity.
                     GearData gear = rarity < 6
@@ -219,11 +221,11 @@ namespace TorvaTec.UI
                         : GachaManager.Instance.DrawGacha(rarity, 0);
                     if (m_rewardedGearList.ContainsKey(gear))
                     {
-                        m_rewardedGearList[gear] += multiplyReward;
+                        m_rewardedGearList[gear] += copies;
                     }
                     else
                     {
-                        m_rewardedGearList.Add(gear, multiplyReward);
+                        m_rewardedGearList.Add(gear, copies);
                     }
                 }
             }
