@@ -436,7 +436,15 @@ namespace TorvaTec.UI
                 return;
             }
 
-            OpenGachaDraws(Game.Instance.Player.PersistentData.GachaDraws.Count <= GachaManager.LieutenantsGearGachas
+            // The number of pending draws, summed over the rarity keys, tells the two paid items
+            // apart.
+            int draws = 0;
+            foreach (var pair in Game.Instance.Player.PersistentData.GachaDraws)
+            {
+                draws += (int) pair.Value;
+            }
+
+            OpenGachaDraws(draws <= GachaManager.LieutenantsGearGachas
                 ? SHOP_ITEM_LIEUTENANTS_GEAR
                 : SHOP_ITEM_COMMANDERS_GEAR);
         }
