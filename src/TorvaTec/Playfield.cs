@@ -601,7 +601,7 @@ namespace TorvaTec
             string    path       = "Levels/" + _planet.Replace(" ", string.Empty) + ".bytes";
             string filename     = path;
             var settings = new ES2Settings {saveLocation = ES2Settings.SaveLocation.Resources, encrypt = false};
-            var reader = ES2Reader.Create(filename, settings);
+            using var reader = ES2Reader.Create(filename, settings);
 
             reader.Read<string>();
             reader.Read<bool>();
@@ -618,7 +618,7 @@ namespace TorvaTec
             string    path       = "Levels/" + _planet.Replace(" ", string.Empty) + ".bytes";
             string filename     = path;
             var settings = new ES2Settings {saveLocation = ES2Settings.SaveLocation.Resources, encrypt = false};
-            var reader = ES2Reader.Create(filename, settings);
+            using var reader = ES2Reader.Create(filename, settings);
 
             reader.Read<string>();
             reader.Read<bool>();
@@ -637,7 +637,7 @@ namespace TorvaTec
             string    path       = "Levels/" + _planet.Replace(" ", string.Empty) + ".bytes";
             string filename     = path;
             var settings = new ES2Settings {saveLocation = ES2Settings.SaveLocation.Resources, encrypt = false};
-            var reader = ES2Reader.Create(filename, settings);
+            using var reader = ES2Reader.Create(filename, settings);
 
             reader.Read<string>();
             reader.Read<bool>();
@@ -653,7 +653,7 @@ namespace TorvaTec
             string    path       = "Levels/" + _planet.Replace(" ", string.Empty) + ".bytes";
             string filename     = path;
             var settings = new ES2Settings {saveLocation = ES2Settings.SaveLocation.Resources, encrypt = false};
-            var reader = ES2Reader.Create(filename, settings);
+            using var reader = ES2Reader.Create(filename, settings);
 
             reader.Read<string>();
             reader.Read<bool>();
