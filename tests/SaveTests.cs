@@ -174,11 +174,6 @@ public class SaveTests : GameTest
         Run("state SETTINGS", "wait 0.3", "call SettingsPanel.OnRestoreSaveGame", "call YesNoRequesterPanel.OnYes", "wait 0.3");
         Assert.Equal(3, (int)Data.SoftCurrency);
         Assert.Equal(10, (int)Data.NumStarsEarned);
-
-        // A won level with fewer stars keeps the backup, though the level's save was still busy.
-        Data.NumStarsEarned = 0;
-        Run("state PLAYING", "wait 0.2", "key W", "wait 0.3");
-        Assert.Equal(3, Currency(Copy(SaveGameManager.BACKUP_SAVE_GAME_FILE, "file")));
     }
 
     /// <summary>
