@@ -147,7 +147,7 @@ namespace TorvaTec
                 return;
 
             if (m_nodeContainer.Data.Space > 0)
-                Scale = ((float)m_nodeContainer.VirusCount / (float)m_nodeContainer.Data.Space) * m_maxScale;
+                Scale = (m_nodeContainer.VirusCount / (float)m_nodeContainer.Data.Space) * m_maxScale;
             else
                 Scale = 0.0f;
 

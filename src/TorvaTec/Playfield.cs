@@ -231,14 +231,14 @@ namespace TorvaTec
                 return m_terrainId;
             }
 
-            int tmp = m_terrainId + 1;
-            if (tmp >= Terrains.Length)
+            int nextTerrainId = m_terrainId + 1;
+            if (nextTerrainId >= Terrains.Length)
             {
-                tmp = 0;
+                nextTerrainId = 0;
             }
 
-            SetTerrain(tmp, 0, 0f);
-            return tmp;
+            SetTerrain(nextTerrainId, 0, 0f);
+            return nextTerrainId;
         }
 
         //-------------------------------------------------------------------------------------------
@@ -421,19 +421,18 @@ namespace TorvaTec
             // Fields are read in exactly the order SaveLevel writes them, and the static header
             // readers below skip fields by that same order. Adding, removing or reordering a field
             // means changing all of them together.
-            string filename = _path;
             var settings = new ES2Settings {saveLocation = ES2Settings.SaveLocation.Resources, encrypt = false};
-            var reader = ES2Reader.Create(filename, settings);
+            var reader = ES2Reader.Create(_path, settings);
 
             LevelName       = reader.Read<string>();
             ConquerNeutrals = reader.Read<bool>();
             Tutorial        = reader.Read<bool>();
             NumEnemies      = reader.Read<int>();
-            int tid         = reader.Read<int>();
+            int terrainId   = reader.Read<int>();
             float startRot  = reader.Read<float>();
             int colorId     = reader.Read<int>();
 
-            SetTerrain(tid, colorId, startRot);
+            SetTerrain(terrainId, colorId, startRot);
 
             float camDist = reader.Read<float>();
             reader.Read<Transform>(Camera.main.transform);
@@ -444,7 +443,7 @@ namespace TorvaTec
             cam.Offset   = new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y, 0f);
             cam.InitCamDistance(camDist);
 
-            float tmpTimer  = 0f;
+            float startDelay = 0f;
             int numCities = reader.Read<int>();
             for (int i = 0; i < numCities; i++) // read cities
             {
@@ -462,7 +461,7 @@ namespace TorvaTec
                 AddNode(city);
                 Vector3 pos     = reader.Read<Vector3>();
                 float virus     = reader.Read<float>();
-                city.Init(owner, virus, pos, tmpTimer, true);
+                city.Init(owner, virus, pos, startDelay, true);
                 city.Data.Load(reader);
 
                 // "none" marks an empty slot. SaveLevel writes upgrade, booster and debuff into
@@ -493,7 +492,7 @@ namespace TorvaTec
                     // seconds each. Three owned cities start at 0, then about 0.1 to 0.25, then
                     // about 0.2 to 0.5. Neutral cities take the current delay without advancing
                     // it.
-                    tmpTimer    += UnityEngine.Random.Range(FADE_DELAY, GAMESTATUS_UPDATE_TIME);
+                    startDelay  += UnityEngine.Random.Range(FADE_DELAY, GAMESTATUS_UPDATE_TIME);
                 }
             }
 
@@ -507,12 +506,12 @@ namespace TorvaTec
                 }
 
                 Vector3 pos         = reader.Read<Vector3>();
-                bool dynb           = reader.Read<bool>();
+                bool dynamicBarrier = reader.Read<bool>();
                 float time          = reader.Read<float>();
                 float startTime     = reader.Read<float>();
 
                 AddNode(barrier);
-                barrier.Init(pos, dynb, time, startTime);
+                barrier.Init(pos, dynamicBarrier, time, startTime);
             }
 
             // Ensures a neutral player, and so NeutralPlayer, exists even when no city in the file
@@ -534,9 +533,8 @@ namespace TorvaTec
             // Writes into memory first, then copies the bytes to a file at _path, which
             // File.Create overwrites if it exists. This field order is the level format that
             // LoadLevel and the static header readers depend on.
-            string filename = _path;
             var settings = new ES2Settings {saveLocation = ES2Settings.SaveLocation.Memory, encrypt = false};
-            var writer = ES2Writer.Create(filename, settings);
+            var writer = ES2Writer.Create(_path, settings);
 
             writer.Write(LevelName);
             writer.Write(ConquerNeutrals);
@@ -599,9 +597,8 @@ namespace TorvaTec
             // The file name drops spaces from the planet name, so "A B" reads Levels/AB.bytes from
             // Resources. The enemy count is the 4th value in the header.
             string    path       = "Levels/" + _planet.Replace(" ", string.Empty) + ".bytes";
-            string filename     = path;
             var settings = new ES2Settings {saveLocation = ES2Settings.SaveLocation.Resources, encrypt = false};
-            using var reader = ES2Reader.Create(filename, settings);
+            using var reader = ES2Reader.Create(path, settings);
 
             reader.Read<string>();
             reader.Read<bool>();
@@ -616,9 +613,8 @@ namespace TorvaTec
         {
             // The terrain id is the 5th value in the header.
             string    path       = "Levels/" + _planet.Replace(" ", string.Empty) + ".bytes";
-            string filename     = path;
             var settings = new ES2Settings {saveLocation = ES2Settings.SaveLocation.Resources, encrypt = false};
-            using var reader = ES2Reader.Create(filename, settings);
+            using var reader = ES2Reader.Create(path, settings);
 
             reader.Read<string>();
             reader.Read<bool>();
@@ -635,9 +631,8 @@ namespace TorvaTec
         {
             // The tutorial flag is the 3rd value in the header.
             string    path       = "Levels/" + _planet.Replace(" ", string.Empty) + ".bytes";
-            string filename     = path;
             var settings = new ES2Settings {saveLocation = ES2Settings.SaveLocation.Resources, encrypt = false};
-            using var reader = ES2Reader.Create(filename, settings);
+            using var reader = ES2Reader.Create(path, settings);
 
             reader.Read<string>();
             reader.Read<bool>();
@@ -651,9 +646,8 @@ namespace TorvaTec
         {
             // The color id is the 7th value, after the terrain id and rotation.
             string    path       = "Levels/" + _planet.Replace(" ", string.Empty) + ".bytes";
-            string filename     = path;
             var settings = new ES2Settings {saveLocation = ES2Settings.SaveLocation.Resources, encrypt = false};
-            using var reader = ES2Reader.Create(filename, settings);
+            using var reader = ES2Reader.Create(path, settings);
 
             reader.Read<string>();
             reader.Read<bool>();
@@ -831,9 +825,9 @@ namespace TorvaTec
 
                 // A tutorial gear keyed by difficulty and level name takes precedence. Otherwise
                 // gear is drawn at the current difficulty.
-                GearData ag = GachaManager.Instance.GetTutorialGear("Ai" + Game.Instance.Difficulty + LevelName) ?? GachaManager.Instance.DrawGacha(0, Game.Instance.Difficulty);
+                GearData aiGear = GachaManager.Instance.GetTutorialGear("Ai" + Game.Instance.Difficulty + LevelName) ?? GachaManager.Instance.DrawGacha(0, Game.Instance.Difficulty);
 
-                instance.Init(kv.Value, PlayerAi.AI_DIFF[Game.Instance.Planet], ag);
+                instance.Init(kv.Value, PlayerAi.AI_DIFF[Game.Instance.Planet], aiGear);
                 AiPlayers.Add(instance);
             }
         }
@@ -843,10 +837,10 @@ namespace TorvaTec
         //
         private void ExecuteCardEffect(GameObject _playCardHandlerObject)
         {
-            var DragHandler = _playCardHandlerObject.GetComponent<DragHandler>();
+            var dragHandler = _playCardHandlerObject.GetComponent<DragHandler>();
             // A drop that was already handled is ignored, so one drop never applies or consumes a
             // card twice.
-            if (DragHandler.MessageDelivered)
+            if (dragHandler.MessageDelivered)
             {
                 return;
             }
@@ -855,7 +849,7 @@ namespace TorvaTec
             // card drops from there are reset here.
             if (!Game.Instance.IsPlaying())
             {
-                DragHandler.ResetPosition(true);
+                dragHandler.ResetPosition(true);
                 return;
             }
 
@@ -867,7 +861,7 @@ namespace TorvaTec
             }
 
             // do not allow stuff for cards that are not ready to be dropped on the playfield. Example: barrier cards have to be dropped at base
-            bool check      = true;
+            bool droppableOnPlayfield = true;
             // Cards aimed at a barrier or at a specific node are not accepted from a drop on the
             // open playfield.
             switch (cardData.Target)
@@ -875,25 +869,25 @@ namespace TorvaTec
                 case CardData.TargetEnum.BARRIER:
                 case CardData.TargetEnum.PLAYER_NODE:
                 case CardData.TargetEnum.ENEMY_NODE:
-                    check       = false;
+                    droppableOnPlayfield = false;
                     break;
             }
 
-            if (!Game.Instance.Player.Data.IsAllowedToUseCard() || !check)
+            if (!Game.Instance.Player.Data.IsAllowedToUseCard() || !droppableOnPlayfield)
             {
-                DragHandler.ResetPosition(true);
+                dragHandler.ResetPosition(true);
                 return;
             }
 
             // test target stuff.
             if (ApplyCardEffect(cardData, Game.Instance.Player.Data.Id))
             {
-                DragHandler.MessageDelivered    = true;
+                dragHandler.MessageDelivered    = true;
                 Game.Instance.Player.ConsumeCard(handler);
             }
             else
             {
-                DragHandler.ResetPosition(true);
+                dragHandler.ResetPosition(true);
             }
         }
 
