@@ -397,8 +397,7 @@ public class SaveGameManager : MonoBehaviour
 
 			bool success		= false;
 
-			DateTime now		= DateTime.UtcNow;
-			TimeStamp			= now.Ticks/10000L;
+			TimeStamp			= DateTime.UtcNow.Ticks/10000L;
 
 			// The tag names must match the ones LoadWithTags reads.
 			_writer.Write(SAVE_GAME_VERSION, "Version");
@@ -429,8 +428,7 @@ public class SaveGameManager : MonoBehaviour
 			
 			bool success		= false;
 
-			DateTime now		= DateTime.UtcNow;
-			TimeStamp			= now.Ticks/10000L;
+			TimeStamp			= DateTime.UtcNow.Ticks/10000L;
 			
 			_writer.Write(SAVE_GAME_VERSION, "Version");
 			_writer.Write(TimeStamp, "TimeStamp");
@@ -940,13 +938,13 @@ public class SaveGameManager : MonoBehaviour
 	{
 		InitStateMachine();
 
-		m_memSettings					= new ES2Settings()	{ saveLocation = (ES2Settings.SaveLocation)ES2.Location.Memory };
+		m_memSettings					= new ES2Settings()	{ saveLocation = ES2Settings.SaveLocation.Memory };
 		m_prefSettings					= new ES2Settings() { saveLocation = ES2Settings.SaveLocation.PlayerPrefs };
-		m_fileSettings					= new ES2Settings()	{ saveLocation = (ES2Settings.SaveLocation)ES2.Location.File };
+		m_fileSettings					= new ES2Settings()	{ saveLocation = ES2Settings.SaveLocation.File };
 
 		// Both old-format settings turn encryption off, so old saves are read without decryption.
 		m_oldfileSettings				= new ES2Settings() { saveLocation = ES2Settings.SaveLocation.File, encrypt = false };
-		m_oldmemSettings				= new ES2Settings() { saveLocation = (ES2Settings.SaveLocation)ES2.Location.Memory, encrypt = false };
+		m_oldmemSettings				= new ES2Settings() { saveLocation = ES2Settings.SaveLocation.Memory, encrypt = false };
 
 		if (Application.platform == RuntimePlatform.IPhonePlayer)
 			m_savedGameInterface		= gameObject.AddComponent<GameCenterSavedGame>();

@@ -61,48 +61,48 @@ namespace TorvaTec
 					SaveGameManager.Instance.StartNewSaveGame();
 					break;
 				case BUTTON_DEL_BK_CLOUD:
-					SaveGameManager.Instance.DeleteFile("nwsvg.bak", (int)eDataSource.CLOUD, true);
+					SaveGameManager.Instance.DeleteFile(SaveGameManager.BACKUP_SAVE_GAME_FILE, (int)eDataSource.CLOUD, true);
 					break;
 				case BUTTON_DEL_BK_PREF:
-					SaveGameManager.Instance.DeleteFile("nwsvg.bak", (int)eDataSource.PREFERENCES, true);
+					SaveGameManager.Instance.DeleteFile(SaveGameManager.BACKUP_SAVE_GAME_FILE, (int)eDataSource.PREFERENCES, true);
 					break;
 				case BUTTON_DEL_BK_FILE:
-					SaveGameManager.Instance.DeleteFile("nwsvg.bak", (int)eDataSource.FILE, true);
+					SaveGameManager.Instance.DeleteFile(SaveGameManager.BACKUP_SAVE_GAME_FILE, (int)eDataSource.FILE, true);
 					break;
 				case BUTTON_DEL_CLOUD:
-					SaveGameManager.Instance.DeleteFile("nwsvg.dat", (int)eDataSource.CLOUD, true);
+					SaveGameManager.Instance.DeleteFile(SaveGameManager.SAVE_GAME_FILE, (int)eDataSource.CLOUD, true);
 					break;
 				case BUTTON_DEL_PREF:
-					SaveGameManager.Instance.DeleteFile("nwsvg.dat", (int)eDataSource.PREFERENCES, true);
+					SaveGameManager.Instance.DeleteFile(SaveGameManager.SAVE_GAME_FILE, (int)eDataSource.PREFERENCES, true);
 					break;
 				case BUTTON_DEL_FILE:
-					SaveGameManager.Instance.DeleteFile("nwsvg.dat", (int)eDataSource.FILE, true);
+					SaveGameManager.Instance.DeleteFile(SaveGameManager.SAVE_GAME_FILE, (int)eDataSource.FILE, true);
 					break;
 				case BUTTON_CRR_ALL:
 					// Corrupts every copy except the main cloud save.
-					SaveGameManager.Instance.SaveCorrupted(data, "nwsvg.bak", (int)eDataSource.CLOUD, false);
-					SaveGameManager.Instance.SaveCorrupted(data, "nwsvg.bak", (int)eDataSource.FILE, false);
-					SaveGameManager.Instance.SaveCorrupted(data, "nwsvg.dat", (int)eDataSource.FILE, false);
-					SaveGameManager.Instance.SaveCorrupted(data, "nwsvg.dat", (int)eDataSource.PREFERENCES, true);
-					SaveGameManager.Instance.SaveCorrupted(data, "nwsvg.bak", (int)eDataSource.PREFERENCES, true);
+					SaveGameManager.Instance.SaveCorrupted(data, SaveGameManager.BACKUP_SAVE_GAME_FILE, (int)eDataSource.CLOUD, false);
+					SaveGameManager.Instance.SaveCorrupted(data, SaveGameManager.BACKUP_SAVE_GAME_FILE, (int)eDataSource.FILE, false);
+					SaveGameManager.Instance.SaveCorrupted(data, SaveGameManager.SAVE_GAME_FILE, (int)eDataSource.FILE, false);
+					SaveGameManager.Instance.SaveCorrupted(data, SaveGameManager.SAVE_GAME_FILE, (int)eDataSource.PREFERENCES, true);
+					SaveGameManager.Instance.SaveCorrupted(data, SaveGameManager.BACKUP_SAVE_GAME_FILE, (int)eDataSource.PREFERENCES, true);
 					break;
 				case BUTTON_CRR_BK_CLOUD:
-					SaveGameManager.Instance.SaveCorrupted(data, "nwsvg.bak", (int)eDataSource.CLOUD, false);
+					SaveGameManager.Instance.SaveCorrupted(data, SaveGameManager.BACKUP_SAVE_GAME_FILE, (int)eDataSource.CLOUD, false);
 					break;
 				case BUTTON_CRR_BK_PREF:
-					SaveGameManager.Instance.SaveCorrupted(data, "nwsvg.bak", (int)eDataSource.PREFERENCES, true);
+					SaveGameManager.Instance.SaveCorrupted(data, SaveGameManager.BACKUP_SAVE_GAME_FILE, (int)eDataSource.PREFERENCES, true);
 					break;
 				case BUTTON_CRR_BK_FILE:
-					SaveGameManager.Instance.SaveCorrupted(data, "nwsvg.bak", (int)eDataSource.FILE, true);
+					SaveGameManager.Instance.SaveCorrupted(data, SaveGameManager.BACKUP_SAVE_GAME_FILE, (int)eDataSource.FILE, true);
 					break;
 				case BUTTON_CRR_CLOUD:
-					SaveGameManager.Instance.SaveCorrupted(data, "nwsvg.dat", (int)eDataSource.CLOUD, true);
+					SaveGameManager.Instance.SaveCorrupted(data, SaveGameManager.SAVE_GAME_FILE, (int)eDataSource.CLOUD, true);
 					break;
 				case BUTTON_CRR_PREF:
-					SaveGameManager.Instance.SaveCorrupted(data, "nwsvg.dat", (int)eDataSource.PREFERENCES, true);
+					SaveGameManager.Instance.SaveCorrupted(data, SaveGameManager.SAVE_GAME_FILE, (int)eDataSource.PREFERENCES, true);
 					break;
 				case BUTTON_CRR_FILE:
-					SaveGameManager.Instance.SaveCorrupted(data, "nwsvg.dat", (int)eDataSource.FILE, false);
+					SaveGameManager.Instance.SaveCorrupted(data, SaveGameManager.SAVE_GAME_FILE, (int)eDataSource.FILE, false);
 					break;
 			}
 		}

@@ -1,17 +1,6 @@
 // Stands in for Easy Save 2's static ES2 class: Exists, Delete and SaveRaw on the four save locations.
 public static class ES2
 {
-	/// <summary>
-	/// Same members in the same order as ES2Settings.SaveLocation, so a cast between them keeps the place.
-	/// </summary>
-	public enum Location
-	{
-		PlayerPrefs,
-		File,
-		Resources,
-		Memory
-	}
-
 	public static bool Exists(string _identifier)
 	{
 		return Exists(_identifier, new ES2Settings());
