@@ -569,7 +569,7 @@ namespace TorvaTec
 					QuestCompletion.Add(i.Key, i.Value);
 
 				// Set this again, as we have loaded it now
-				Application.targetFrameRate = (bool) PowerSave ? 30 : 60;
+				Application.targetFrameRate = PowerSave ? UI.SettingsPanel.MOBILE_FRAMERATE_BATTERY_SAVE : UI.SettingsPanel.MOBILE_FRAMERATE_NOBATTERY_SAVE;
 				return true;
 			}
 			catch (Exception e)

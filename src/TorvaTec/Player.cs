@@ -93,8 +93,8 @@ namespace TorvaTec {
         /// are upgrading are always skipped.
         /// </summary>
         public void ShowSelectionForCards(CardData _cardData) {
-            List<City> playerNodes = Game.Instance.Playfield.CityList;
-            foreach (City node in playerNodes) {
+            List<City> cities = Game.Instance.Playfield.CityList;
+            foreach (City node in cities) {
                 switch (_cardData.Target) {
                     case CardData.TargetEnum.PLAYER_NODE:
                         if (node.Owner.Id != Data.Id) {
@@ -130,8 +130,8 @@ namespace TorvaTec {
         }
 
         public void HideSelectionForCards() {
-            List<City> playerNodes = Game.Instance.Playfield.CityList;
-            foreach (City node in playerNodes) {
+            List<City> cities = Game.Instance.Playfield.CityList;
+            foreach (City node in cities) {
                 node.Select(false);
                 node.NodeUI.HideCard();
             }
