@@ -98,7 +98,7 @@ namespace TorvaTec.UI
             }
 
             PersistentPlayerData data = Game.Instance.Player.PersistentData;
-            data.AddGachaDraws(7, 1);
+            data.AddGachaDraws(GachaManager.DRAW_PAID, 1);
             UpdateCurrencies();
         }
 
@@ -201,8 +201,7 @@ namespace TorvaTec.UI
 
         private void FileUploaded(bool _success)
         {
-            const string msg = "file failed to upload";
-            MNAndroidNative.showMessage("FileUploader", _success ? "file sucessfully uploaded" : msg);
+            MNAndroidNative.showMessage("FileUploader", _success ? "file sucessfully uploaded" : "file failed to upload");
         }
 
         private void Start()

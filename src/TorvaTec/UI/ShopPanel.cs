@@ -93,7 +93,7 @@ namespace TorvaTec.UI
                 StatusText.text = RewardedAds.GetSuccessText();
                 // Draws are added to the pending draws first, because OpenGachaDraws consumes
                 // everything pending.
-                Game.Instance.Player.PersistentData.AddGachaDraws(6, GachaManager.AdvertisementGearGachas);
+                Game.Instance.Player.PersistentData.AddGachaDraws(GachaManager.DRAW_ADVERTISEMENT, GachaManager.AdvertisementGearGachas);
                 OpenGachaDraws(SHOP_ITEM_ADVERTISEMENT_GEAR);
             }
             else

@@ -48,8 +48,8 @@ namespace TorvaTec.UI
 
         private List<GearData> m_rewardedGears;
         private Vector3[] m_originalPositions;
-        private Vector3 m_coinsOriginalPositions;
-        private readonly Vector3 m_gearStartPosition = new Vector3(-540, -360, -1800);
+        private Vector3 m_coinsOriginalPosition;
+        private readonly Vector3 m_coinsStartPosition = new Vector3(-540, -360, -1800);
         private readonly Vector3 m_rewardPanelPosition = new Vector3(0, -300, 0);
         private Tween m_openingTween;
         private Tween m_starTween;
@@ -124,10 +124,10 @@ namespace TorvaTec.UI
 
                         gearObj.transform.DOPunchScale(Vector3.one, 0.25f, 10, 1).SetDelay(i * 0.25f);
 
-                        var count = GearCounters[i];
+                        var counter = GearCounters[i];
                         // Once SetRewardGear has run, counters read "Nx", so stripping the x and
                         // doubling turns "3x" into "6x". Only active slots reach this line.
-                        count.text = int.Parse(count.text.Replace('x', ' ').Trim()) * 2 + "x";
+                        counter.text = int.Parse(counter.text.Replace('x', ' ').Trim()) * 2 + "x";
 
                         MasterAudio.PlaySoundAndForget("ui_transition_burst", 1, null, i * 0.25f);
                     }
@@ -169,7 +169,7 @@ namespace TorvaTec.UI
                 m_originalPositions[i] = RewardGearObjects[i].transform.localPosition;
             }
 
-            m_coinsOriginalPositions = CoinsWon.transform.localPosition;
+            m_coinsOriginalPosition = CoinsWon.transform.localPosition;
         }
 
         private void Start()
@@ -414,9 +414,9 @@ namespace TorvaTec.UI
             CoinsWon.SetActive(true);
             CoinsWonText.text = RewardedCoins.ToString();
 
-            CoinsWon.transform.localPosition = m_gearStartPosition;
+            CoinsWon.transform.localPosition = m_coinsStartPosition;
             // Navigation and the ad button appear only once the coins have landed.
-            CoinsWon.transform.DOLocalMove(m_coinsOriginalPositions, 0.5f).SetEase(Ease.OutBounce).OnComplete(ButtonsReady);
+            CoinsWon.transform.DOLocalMove(m_coinsOriginalPosition, 0.5f).SetEase(Ease.OutBounce).OnComplete(ButtonsReady);
             MasterAudio.PlaySoundAndForget("node_land_impact");
         }
 
@@ -446,7 +446,7 @@ namespace TorvaTec.UI
                     {
                         // Elite planets ignore the stored rarity key and always draw with the same
                         // arguments.
-                        gear = GachaManager.Instance.DrawGacha(8, 4);
+                        gear = GachaManager.Instance.DrawGacha(GachaManager.DRAW_ELITE, 4);
                     }
                     else
                     {
