@@ -170,12 +170,12 @@ namespace TorvaTec
                     return;
                 }
 
-                GearCardToolTip gacha = _gesture.pickedUIElement.GetComponent<GearCardToolTip>();
-                if( gacha == null && _gesture.pickedUIElement.transform.parent != null )
+                GearCardToolTip toolTip = _gesture.pickedUIElement.GetComponent<GearCardToolTip>();
+                if( toolTip == null && _gesture.pickedUIElement.transform.parent != null )
                 {
-                    gacha = _gesture.pickedUIElement.transform.parent.GetComponent<GearCardToolTip>();
+                    toolTip = _gesture.pickedUIElement.transform.parent.GetComponent<GearCardToolTip>();
 
-                    if( gacha != null )
+                    if( toolTip != null )
                     {
                         return;
                     }

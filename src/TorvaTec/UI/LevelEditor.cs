@@ -79,17 +79,17 @@ namespace TorvaTec.UI
         public void PlaceNode(Vector2 _touchPos, GameObject _node)
         {
             Vector3 pos;
-            SphereCollider _nodeCollider = _node.GetComponentInChildren<SphereCollider>();
+            SphereCollider nodeCollider = _node.GetComponentInChildren<SphereCollider>();
             // The node's own collider is off during the raycast and overlap test so neither hits
             // the node being placed. It is re-enabled before any return.
-            _nodeCollider.enabled = false;
+            nodeCollider.enabled = false;
             bool success = GetTerrainPosition(_touchPos, out pos);
             if (success)
             {
                 success = !CheckNodeCollision(_node, pos);
             }
 
-            _nodeCollider.enabled = true;
+            nodeCollider.enabled = true;
 
             if (!success)
             {
@@ -105,7 +105,7 @@ namespace TorvaTec.UI
                 // "Player2" gives PlayerList[2]. int.Parse throws if the name has no digits.
                 int playerId = int.Parse(Regex.Match(name, "\\d+").Value);
                 node = Game.Instance.Playfield.ObjectManager.NodePool.Spawn("City").GetComponent<City>();
-                ((City)node).Init(Game.Instance.Playfield.PlayerList[playerId], CAMERA_DISTANCE_MIN, pos, 0, true);
+                ((City)node).Init(Game.Instance.Playfield.PlayerList[playerId], 50, pos, 0, true);
             }
             else
             {
@@ -121,15 +121,15 @@ namespace TorvaTec.UI
         public bool DropNode(Vector2 _touchPos, GameObject _node)
         {
             Vector3 pos;
-            SphereCollider _nodeCollider = _node.GetComponentInChildren<SphereCollider>();
-            _nodeCollider.enabled = false;
+            SphereCollider nodeCollider = _node.GetComponentInChildren<SphereCollider>();
+            nodeCollider.enabled = false;
             bool success = GetTerrainPosition(_touchPos, out pos);
             if (success)
             {
                 success = !CheckNodeCollision(_node, pos);
             }
 
-            _nodeCollider.enabled = true;
+            nodeCollider.enabled = true;
 
             if (!success)
             {
@@ -443,9 +443,9 @@ namespace TorvaTec.UI
             }
             ChangeTimeSliderText.text = (int)ChangeTimeSlider.value + " Seconds";
             StartTimeSliderText.text = (int)StartTimeSlider.value + " Seconds";
-            ((Barrier)m_currentNode).Data.StartTime = (int)StartTimeSlider.value;
-            ((Barrier)m_currentNode).Data.ChangeTime = (int)ChangeTimeSlider.value;
-            ((Barrier)m_currentNode).NodeUI.BarrierProgress.MaxValue = ((Barrier)m_currentNode).Data.ChangeTime;
+            m_currentNode.Data.StartTime = (int)StartTimeSlider.value;
+            m_currentNode.Data.ChangeTime = (int)ChangeTimeSlider.value;
+            m_currentNode.NodeUI.BarrierProgress.MaxValue = m_currentNode.Data.ChangeTime;
         }
 
         bool CheckNodeCollision(GameObject _node, Vector3 _pos)
@@ -469,7 +469,7 @@ namespace TorvaTec.UI
         {
             m_camera = Camera.main;
             // ContainerRenderers[0..3] take PlayerColors[1..4]. PlayerColors[0] is not used here.
-            for (int i = 1; i < 5; i++)
+            for (int i = 1; i < Playfield.MAX_PLAYERS; i++)
             {
                 ContainerRenderers[i - 1].material.SetColor("_ColorA", GraphicManager.Instance.PlayerColors[i]);
             }
@@ -553,8 +553,7 @@ namespace TorvaTec.UI
         {
             Ray ray = m_camera.ScreenPointToRay(_touchPos);
             RaycastHit hit;
-            bool hasCast = Physics.Raycast(ray, out hit);
-            if (hasCast)
+            if (Physics.Raycast(ray, out hit))
             {
                 _pos = hit.point;
                 return true;
@@ -631,7 +630,7 @@ namespace TorvaTec.UI
                 // to the barrier.
                 float changeTime = _node.Data.ChangeTime;
                 float startTime = _node.Data.StartTime;
-                DynamicBarrierButton.isOn = ((Barrier)_node).Data.DynamicBarrier;
+                DynamicBarrierButton.isOn = _node.Data.DynamicBarrier;
                 StartTimeSlider.gameObject.SetActive(DynamicBarrierButton.isOn);
                 ChangeTimeSlider.gameObject.SetActive(DynamicBarrierButton.isOn);
                 // Ranges are set before values so the stored times are not clamped by a previous
@@ -682,11 +681,11 @@ namespace TorvaTec.UI
             if (GarneRa.utility.Math.Distance(_gesture.position.x, _gesture.position.y, m_startTouchPos.x, m_startTouchPos.y) > 10)
             {
                 Vector3 pos;
-                SphereCollider _nodeCollider = m_dragNode.GetComponentInChildren<SphereCollider>();
-                _nodeCollider.enabled = false;
+                SphereCollider nodeCollider = m_dragNode.GetComponentInChildren<SphereCollider>();
+                nodeCollider.enabled = false;
                 // The dragged node's collider is off, so the ray cannot hit the node itself.
                 m_dragNode.localPosition = GetTerrainPosition(_gesture.position, out pos) ? pos : m_camera.ScreenToWorldPoint3D(_gesture.position);
-                _nodeCollider.enabled = true;
+                nodeCollider.enabled = true;
             }
         }
 

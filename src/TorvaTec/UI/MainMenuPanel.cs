@@ -81,7 +81,7 @@ namespace TorvaTec.UI
                 Game.Instance.ConnectToGameServices = false;
                 // Saving immediately keeps the opt-out in PlayerPrefs even if the app is killed
                 // rather than quit.
-                PlayerPrefs.SetInt("ConnectToGameServices", 0);
+                PlayerPrefs.SetInt(Game.PREFS_CONNECT_TO_GAME_SERVICES, 0);
                 PlayerPrefs.Save();
                 GameCenterGooglePlayConnected.text = "Sign in";
             }
@@ -95,7 +95,7 @@ namespace TorvaTec.UI
                 return;
             }
             Game.Instance.ConnectToGameServices = Social.localUser.authenticated;
-            PlayerPrefs.SetInt("ConnectToGameServices", Game.Instance.ConnectToGameServices ? 1 : 0);
+            PlayerPrefs.SetInt(Game.PREFS_CONNECT_TO_GAME_SERVICES, Game.Instance.ConnectToGameServices ? 1 : 0);
             PlayerPrefs.Save();
             GameCenterGooglePlayConnected.text = Social.localUser.authenticated ? "Sign out" : "Sign in";
             // Achievements are loaded once, after the first successful sign-in.
